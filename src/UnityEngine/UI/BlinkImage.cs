@@ -1,0 +1,200 @@
+using JetBrains.Annotations;
+using System;
+using System.Linq;
+using UnityEngine.UI;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+	/// <summary>
+	/// Image that keeps a copy of its generated mesh in BlinkMesh. Per vertex, red is the position
+	/// along the shine direction, green the width and blue the vertical position; alpha stays the
+	/// image's.
+	/// </summary>
+	public class BlinkImage : Image
+	{
+		[Range(0f, 360f)]
+		[SerializeField]
+		private float blinkDirection;
+
+		[SerializeField]
+		private float blinkWidth = 0.2f;
+
+		[SerializeField]
+		private bool scaleBlinkWithSize = true;
+
+		[SerializeField]
+		private static Material _blinkMaterial;
+
+		public Mesh BlinkMesh { get; private set; }
+
+		public static Material BlinkMaterial
+		{
+			get
+			{
+				// Created once from the shader and shared by every BlinkImage, and by every Blink
+				// without its own material.
+				if (_blinkMaterial == null)
+				{
+					_blinkMaterial = new Material(Shader.Find("Custom/UI/BlinkImage"));
+				}
+                return _blinkMaterial;
+            }
+		}
+
+		[UsedImplicitly]
+		public float BlinkDirection
+		{
+			get => blinkDirection;
+			set
+			{
+				// Changes under 0.001 are ignored to skip needless mesh rebuilds. The clamp
+				// applies only after this check.
+				if (Math.Abs(value - blinkDirection) >= 0.001f)
+				{
+					blinkDirection = Mathf.Clamp(value, 0f, 360f);
+					SetVerticesDirty();
+				}
+			}
+		}
+
+		[UsedImplicitly]
+		public float BlinkWidth
+		{
+			get => blinkWidth;
+			set
+			{
+				if (Math.Abs(value - blinkWidth) >= 0.001f)
+				{
+					blinkWidth = value;
+					SetVerticesDirty();
+				}
+			}
+		}
+
+		[UsedImplicitly]
+		public bool ScaleBlinkWithSize
+		{
+			get => scaleBlinkWithSize;
+			set
+			{
+				if (scaleBlinkWithSize != value)
+				{
+					scaleBlinkWithSize = value;
+					SetVerticesDirty();
+				}
+			}
+		}
+
+		public event UnityAction OnMeshChanged;
+
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			Blink componentInChildren = GetComponentInChildren<Blink>();
+			if (componentInChildren != null)
+			{
+				// Destroy is not allowed in edit mode, so DestroyImmediate is used outside play
+				// mode.
+				if (Application.isPlaying)
+				{
+					UnityEngine.Object.Destroy(componentInChildren.gameObject);
+				}
+				else
+				{
+					UnityEngine.Object.DestroyImmediate(componentInChildren.gameObject);
+				}
+			}
+		}
+
+		public Blink AddBlinkChild()
+		{
+			Blink blink = GetComponentInChildren<Blink>();
+			if (blink != null)
+			{
+				Debug.LogError("Blink already found in children!");
+				return blink;
+			}
+			GameObject gameObject = new GameObject("Blink");
+			gameObject.transform.parent = base.transform;
+			gameObject.transform.localPosition = Vector3.zero;
+			gameObject.transform.localScale = Vector3.one;
+			blink = gameObject.AddComponent<Blink>();
+			blink.SetMaterialDirty();
+			blink.SetDirty();
+			return blink;
+		}
+
+		protected override void Awake()
+		{
+			base.Awake();
+			// Inactive children are included so a disabled overlay is not duplicated.
+			Blink blink = GetComponentInChildren<Blink>(true);
+			if (blink == null)
+			{
+				AddBlinkChild();
+			}
+			if (BlinkMesh == null)
+			{
+				BlinkMesh = new Mesh();
+			}
+			UpdateMaterial();
+		}
+
+		protected override void OnPopulateMesh(VertexHelper toFill)
+		{
+			base.OnPopulateMesh(toFill);
+			// Geometry is copied into BlinkMesh before recoloring. Subscribers to OnMeshChanged
+			// then read the final colors.
+			toFill.FillMesh(BlinkMesh);
+			Vector4 directionMapBounds = GetDirectionMapBounds();
+			Color[] colors = BlinkMesh.colors;
+			Vector3[] vertices = BlinkMesh.vertices;
+			for (int i = 0; i < colors.Length; i++)
+			{
+				Color value = MapDirection(vertices[i], directionMapBounds);
+				value.a = colors[i].a;
+				colors[i] = value;
+			}
+			BlinkMesh.colors = colors;
+			if (this.OnMeshChanged != null)
+			{
+				this.OnMeshChanged();
+			}
+		}
+
+		private Vector4 GetDirectionMapBounds()
+		{
+			Rect pixelAdjustedRect = GetPixelAdjustedRect();
+			Vector4 vector = new Vector4(pixelAdjustedRect.x, pixelAdjustedRect.y, pixelAdjustedRect.x + pixelAdjustedRect.width, pixelAdjustedRect.y + pixelAdjustedRect.height);
+			// The four rect corners are projected onto the direction; min and max give the span
+			// the shine crosses. For a 100x50 rect from (-50,-25) at 0 degrees this returns (-50,
+			// 50, -25, 25).
+			float num = blinkDirection * ((float)Math.PI / 180f);
+			Vector2 vector2 = new Vector2(Mathf.Cos(num), Mathf.Sin(num));
+			float a = Vector2.Dot(new Vector2(vector.x, vector.y), vector2);
+			float b = Vector2.Dot(new Vector2(vector.x, vector.w), vector2);
+			float num2 = Vector2.Dot(new Vector2(vector.z, vector.w), vector2);
+			Vector2 vector3 = new Vector2(vector.z, vector.y);
+			Vector4 vector4 = new Vector4(a, b, num2, Vector2.Dot(vector3, vector2));
+			float num3 = Mathf.Min(vector4.x, Mathf.Min(vector4.y, Mathf.Min(vector4.z, vector4.w)));
+			float num4 = Mathf.Max(vector4.x, Mathf.Max(vector4.y, Mathf.Max(vector4.z, vector4.w)));
+			return new Vector4(num3, num4, vector.y, vector.w);
+		}
+
+		private Color MapDirection(Vector2 position, Vector4 axisMinMax)
+		{
+			float num = blinkDirection * ((float)Math.PI / 180f);
+			Vector2 vector = new Vector2(Mathf.Cos(num), Mathf.Sin(num));
+			float num2 = Vector2.Dot(position, vector);
+			num2 -= axisMinMax.x;
+			float num3 = axisMinMax.y - axisMinMax.x;
+			num2 /= num3;
+			float y = (position.y - axisMinMax.z) / (axisMinMax.w - axisMinMax.z);
+			// When not scaling, blinkWidth means units per 100 of span. Width 0.2 over a 200 span
+			// gives 0.1, and over a 100 span gives 0.2.
+			float a = scaleBlinkWithSize ? blinkWidth : (blinkWidth / num3 * 100f);
+			return new Color(num2, a, y);
+		}
+	}
+}
