@@ -64,7 +64,7 @@ public class EditableBlock : MonoBehaviour {
         {
             var cellRenderer = gameObject.GetComponent<MeshRenderer>();
             cellRenderer.material = LevelEditorManager.SelectedBlockMaterial;
-            if (LevelEditorManager.Instance.EditorStage == LevelEditorManager.EditorStages.CellEditor)
+            if (LevelEditorManager.Instance.EditorStage == LevelEditorManager.LevelEditorStage.BlockEdit)
                 cellRenderer.material.color = isBlockRemovable ? Colors.SelectedRemovableCell : Colors.SelectedCell;
         }
 
@@ -72,7 +72,7 @@ public class EditableBlock : MonoBehaviour {
         {
             var cellRenderer = gameObject.GetComponent<MeshRenderer>();
             cellRenderer.material = LevelEditorManager.SelectedBlockMaterial;
-            if (LevelEditorManager.Instance.EditorStage == LevelEditorManager.EditorStages.CellEditor)
+            if (LevelEditorManager.Instance.EditorStage == LevelEditorManager.LevelEditorStage.BlockEdit)
                 cellRenderer.material.color = isBlockRemovable ? Colors.SelectedRemovableBlock : Colors.SelectedBlock;
         }
 

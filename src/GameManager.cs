@@ -370,7 +370,7 @@ public class GameManager : MonoBehaviour
 		UiManager.Instance.UpdateBrickIcon();
 	}
 
-	public void AddBrickPowerups(int amount)
+	public void AddBrickPowerups(int amount = 1)
 	{
 		Core.Store.AddConsumableItems(BrickItemKey, amount);
 	    DataManager.Save();
@@ -399,7 +399,7 @@ public class GameManager : MonoBehaviour
 		UiManager.Instance.UpdateHintIcon();
 	}
 
-	public void AddHintPowerups(int amount)
+	public void AddHintPowerups(int amount = 1)
 	{
 		Core.Store.AddConsumableItems(HintItemKey, amount);
 	    DataManager.Save();

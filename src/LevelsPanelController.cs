@@ -304,7 +304,7 @@ public class LevelsPanelController : MonoBehaviour, IShowable
         // Input stays locked until the incoming grid finishes sliding in.
         GameManager.LockInput();
 
-        var direction = (panelId > prevPanelId) ? UiManager.Direction.LeftToRight : UiManager.Direction.RightToLeft;
+        var direction = (panelId > prevPanelId) ? UiManager.Direction.Left : UiManager.Direction.Right;
 
         ActivePanel.Hide(direction, ActivePanel.Disable);
         var inactivePanel = InactvePanel;
@@ -397,11 +397,11 @@ public class LevelsPanelController : MonoBehaviour, IShowable
         Core.Adverts.Videos.IsAvailable("default");
     }
 
-    private void AdRewardResult(string variant, Coredian.Advertisements.VideoPlaybackResult result)
+    private void AdRewardResult(string variant, Valtanix.Advertisements.VideoPlaybackResult result)
     {
         // A rewarded view grants the same power-ups again and opens the chapter's first level; any
         // other result goes through the normal accept path.
-        if (result == Coredian.Advertisements.VideoPlaybackResult.Rewarded)
+        if (result == Valtanix.Advertisements.VideoPlaybackResult.Finished)
         {
             Tracking.TrackEvent(Tracking.EventType.ClickRewardVideo);
 
@@ -528,7 +528,7 @@ public class LevelsPanelController : MonoBehaviour, IShowable
             // snap back.
             if (CanSwitchPanel(speed) && Mathf.Abs(speed) > 0.02f)
             {
-                var direction = (speed > 0) ? UiManager.Direction.RightToLeft : UiManager.Direction.LeftToRight;
+                var direction = (speed > 0) ? UiManager.Direction.Right : UiManager.Direction.Left;
                 // Faster flings finish sooner: speed 0.1 gives a 0.9 second finish.
                 ActivePanel.FinishHide(direction, 1.0f - Mathf.Abs(speed));
                 ShowPanel(ActivePanel.PanelId + ((speed < 0.0f) ? 1 : -1));

@@ -28,6 +28,7 @@ public class LoadingSplash : MonoBehaviour
         if (aspectRatio < 16f / 9f) transform.localScale *= (16f / 9f) / aspectRatio;
     }
 
+    private void Start() { LoadGameplayScene(); }
     public static void LoadGameplayScene()
     {
         Instance.StartCoroutine(Instance.LoadGameplaySceneCoroutine());

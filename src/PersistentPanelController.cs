@@ -141,7 +141,7 @@ public class PersistentPanelController : MonoBehaviour
 
         BlinkMenuButton();
 
-        UiManager.Instance.SwitchState(UiManager.CurrentState == UiManager.UiState.Gameplay ? UiManager.UiState.Pause : UiManager.UiState.MainMenu);
+        UiManager.Instance.SwitchState(UiManager.CurrentState == UiManager.UiState.Gameplay ? UiManager.UiState.LevelSelect : UiManager.UiState.Gameplay);
     }
 
     private void BlinkMenuButton()
@@ -258,7 +258,7 @@ public class PersistentPanelController : MonoBehaviour
         BlinkHintButton();
     }
 
-    public void ToggleBrickText(bool state)
+    public void ToggleBrickText(bool state = true)
     {
         brickAmount.gameObject.SetActive(state);
 
@@ -272,7 +272,7 @@ public class PersistentPanelController : MonoBehaviour
         }
     }
 
-    public void ToggleHintText(bool state)
+    public void ToggleHintText(bool state = true)
     {
         hintAmount.gameObject.SetActive(state);
 

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public static class Utils
 {
-    public static void ResetTransform(Transform transform)
+    public static void ResetTransform(this Transform transform)
     {
         transform.localPosition = Vector3.zero;
         transform.localRotation = Quaternion.identity;

@@ -1,4 +1,3 @@
-using com.youappi.ads;
 using UnityEngine;
 
 /// <summary>
