@@ -3,6 +3,7 @@
 using System.Collections.Generic;
 using TapjoyUnity.Internal;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Headless;
 using UnityEngine.UI;
 using static SceneKit;
@@ -89,7 +90,7 @@ public static class GameScenes
     {
         var prefab = Host.Prefab("StartPoint");
         var shadow = Go("Shadow", prefab.transform, typeof(SpriteRenderer));
-        var glow = Go("Glow", prefab.transform, typeof(SpriteRenderer));
+        var glow = Go("Glow", prefab.transform);
         Fields(prefab.AddComponent<StartPoint>(), "shadowTransform", shadow.transform, "shadow", shadow.GetComponent<SpriteRenderer>(),
             "glowTransform", glow.transform);
         return prefab;
@@ -163,7 +164,7 @@ public static class GameScenes
     {
         var nav = Ui("NavMenu", parent, -440, 860, 160, 160);
         var handler = nav.gameObject.AddComponent<UiHandler>();
-        RectTransform Item(string name, float y, UnityEngine.Events.UnityAction onClick)
+        RectTransform Item(string name, float y, UnityAction onClick)
         {
             var rt = (RectTransform)Button(name, nav, 0, y, onClick).transform;
             Picture("Icon", rt);
@@ -187,7 +188,7 @@ public static class GameScenes
     {
         var rt = Ui("PersistentPanel", canvas, 0, 0, 1080, 1920);
         var panel = rt.gameObject.AddComponent<PersistentPanelController>();
-        Image Icon(string name, float x, UnityEngine.Events.UnityAction onClick, out Image highlight)
+        Image Icon(string name, float x, UnityAction onClick, out Image highlight)
         {
             var button = Button(name + "Button", rt, x, -860, onClick).transform;
             highlight = Inactive(Picture(name + "Highlight", button).gameObject).GetComponent<Image>();
@@ -206,11 +207,10 @@ public static class GameScenes
             "hintAmount", Label("HintAmount", hintIcon.transform.parent, 60, -60));
 
         var hand = Inactive(Go("TutorialHand", null, typeof(Animation)));
-        // The popups' count text sits on the popup itself: it is written while the popup is still inactive.
-        var hint = Inactive(Ui("HintTutorial", rt, -140, -860, 240, 240, typeof(Text), typeof(Button)).gameObject);
-        hint.GetComponent<Button>().onClick.AddListener(tutorial.UseHintTutorial);
-        var brick = Inactive(Ui("BrickTutorial", rt, 140, -860, 240, 240, typeof(Text), typeof(Button)).gameObject);
-        brick.GetComponent<Button>().onClick.AddListener(tutorial.UseBrickTutorial);
+        var hint = Inactive(Button("HintTutorial", rt, -140, -860, tutorial.UseHintTutorial, 240).gameObject);
+        Label("Count", hint.transform, 60, -60);
+        var brick = Inactive(Button("BrickTutorial", rt, 140, -860, tutorial.UseBrickTutorial, 240).gameObject);
+        Label("Count", brick.transform, 60, -60);
         Fields(tutorial, "handAnimation", hand.GetComponent<Animation>(), "hintTutorial", hint, "brickTutorial", brick);
         return panel;
     }
@@ -268,7 +268,7 @@ public static class GameScenes
         var badge = Inactive(Ui("ChapterBadge", unlockRt, 0, 300, 400, 400, typeof(CanvasGroup)).gameObject);
         var badgeImage = Picture("BadgeImage", badge.transform, 0, 0, 400);
         Go("BadgeParticles", badge.transform, typeof(ParticleSystem));
-        RectTransform Rewards(string label, float x, UnityEngine.Events.UnityAction onClick, out RectTransform brick, out RectTransform hint)
+        RectTransform Rewards(string label, float x, UnityAction onClick, out RectTransform brick, out RectTransform hint)
         {
             var group = Inactive(Ui(label + "Rewards", unlockRt, x, -300, 360, 400, typeof(CanvasGroup)).gameObject).transform;
             brick = (RectTransform)Picture(label + "BrickReward", group, -80, 50).transform;

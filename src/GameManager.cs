@@ -471,7 +471,7 @@ public class GameManager : MonoBehaviour
 		var meshBuilder = MeshBuilder.Instance;
 
 		// First, check if whole path is valid
-		if (Pathfinder.IsPathValid())
+		if (Pathfinder.IsPathValid(true))
 		{
 			Core.Audio.Play("lastMove");
 			Pathfinder.BuildCompletePathMesh(meshBuilder);

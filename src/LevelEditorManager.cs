@@ -282,6 +282,8 @@ public class LevelEditorManager : MonoBehaviour
         return itashouldbree;
     }
 
+    private void Start() { Instance.StartNewLevelEdition(); }
+
     /// <summary>
     /// Wipes the scene and starts from one block at the origin with the start point on its top
     /// face. Colours and background go back to defaults.

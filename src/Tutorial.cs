@@ -309,7 +309,7 @@ public class Tutorial : MonoBehaviour {
     UiManager.Instance.persistentPanel.ToggleHintText(false);
     // Shows one more than the current count because UseHintTutorial adds hint powerups before
     // using one.
-    hintTutorial.GetComponentInChildren<Text>().text = $"{GameManager.HintPowerupsAmount + 1}";
+    hintTutorial.GetComponentInChildren<Text>(true).text = $"{GameManager.HintPowerupsAmount + 1}";
     hintTutorial.SetActive(true);
   }
 
@@ -327,7 +327,7 @@ public class Tutorial : MonoBehaviour {
   private void ShowBrickTutorial() {
     GameManager.LockInput();
     UiManager.Instance.persistentPanel.ToggleBrickText(false);
-    brickTutorial.GetComponentInChildren<Text>().text = $"{GameManager.BrickPowerupsAmount + 1}";
+    brickTutorial.GetComponentInChildren<Text>(true).text = $"{GameManager.BrickPowerupsAmount + 1}";
     brickTutorial.SetActive(true);
   }
 

@@ -79,7 +79,7 @@ public class UnlockPanelController : MonoBehaviour
         }
 
         lockButton.GetComponent<BlinkImage>().enabled = unlockable;
-        lockButton.GetComponentInChildren<Blink>().enabled = unlockable;
+        lockButton.GetComponentInChildren<Blink>(true).enabled = unlockable;
         lockButton.GetComponent<Button>().enabled = unlockable;
         lockButton.GetComponent<PulseEffect>().enabled = unlockable;
         

@@ -4,6 +4,7 @@ using System;
 
 namespace UnityEngine
 {
+    [Serializable]
     public partial struct Keyframe
     {
         public float time, value, inTangent, outTangent;
@@ -15,6 +16,7 @@ namespace UnityEngine
         }
     }
 
+    [Serializable]
     public partial class AnimationCurve
     {
         Keyframe[] k;
