@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class StartTests
+{
+    [Fact]
+    public void G1_StartLoadsGameplaySceneAndFirstLevel() => Fresh.Run(() =>
+    {
+        Play.Game();
+        Assert.Equal(0, LevelManager.Instance.CurrentLevelId);
+        Assert.True(SceneManager.GetSceneByName("test0").IsValid());
+        Assert.Equal("test0", SceneManager.GetActiveScene().name);
+        Assert.NotEmpty(Object.FindObjectsOfType<Block>());
+        Assert.Contains("Tapjoy: active scene 'Loader' -> 'test0'", Play.Log.ToString());
+    });
+}
