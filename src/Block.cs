@@ -127,13 +127,16 @@ public class Block : MonoBehaviour {
     }
 
     /// <summary>
-    /// The cells where the block is now, relative to the block parent, in the saved cell order.
+    /// The cells where the block is now, relative to the block parent, sorted by x, then y, then z
+    /// (the order of LastLevelManager's target cells), so a pose covering the same cells matches
+    /// whichever way the block was turned to reach it.
     /// </summary>
     public void GetCellPositions(ref List<IntVec3> positions) {
         positions.Clear();
         for (int i = 0; i < localCells.Count; i++) {
             positions.Add(new IntVec3(transform.localPosition + transform.localRotation * localCells[i]));
         }
+        positions.Sort(CompareCells);
     }
 
     /// <summary>
@@ -145,6 +148,11 @@ public class Block : MonoBehaviour {
         for (int i = 0; i < localCells.Count; i++) {
             positions.Add(pivot + localCells[i]);
         }
+        positions.Sort(CompareCells);
+    }
+
+    private static int CompareCells(IntVec3 a, IntVec3 b) {
+        return a.x != b.x ? a.x.CompareTo(b.x) : a.y != b.y ? a.y.CompareTo(b.y) : a.z.CompareTo(b.z);
     }
 
     /// <summary>

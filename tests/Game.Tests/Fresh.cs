@@ -32,6 +32,13 @@ public static class Fresh
             var method = (MethodInfo)context.LoadFromAssemblyName(body.Method.DeclaringType.Assembly.GetName())
                 .ManifestModule.ResolveMethod(body.Method.MetadataToken);
             var target = method.IsStatic ? null : Activator.CreateInstance(method.DeclaringType, true);
+            // Values a [Theory] lambda captures (numbers, strings, enums) are carried over to the fresh copy.
+            foreach (var field in body.Target?.GetType().GetFields() ?? Array.Empty<FieldInfo>())
+            {
+                var copy = method.DeclaringType.GetField(field.Name);
+                if (field.FieldType.IsEnum) copy.SetValue(target, Enum.ToObject(copy.FieldType, field.GetValue(body.Target)));
+                else if (field.FieldType.IsPrimitive || field.FieldType == typeof(string)) copy.SetValue(target, field.GetValue(body.Target));
+            }
             method.Invoke(target, null);
         }
         catch (TargetInvocationException e)
