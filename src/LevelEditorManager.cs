@@ -402,7 +402,7 @@ public class LevelEditorManager : MonoBehaviour
             }
         }
 
-        if (placeAfterLevelIndex == -1 || placeAfterLevelIndex >= levelConfig.levels.Count - 2)
+        if (placeAfterLevelIndex == -1 || placeAfterLevelIndex >= levelConfig.levels.Count - 1)
         {
             levelConfig.levels.Add(level);
         }

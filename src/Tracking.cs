@@ -149,8 +149,8 @@ public static class Tracking {
 				DataManager.TryGetString(DataManager.DataKey.SessionEndTimestamp, out timestampEnd);
 				DataManager.TryGetString(DataManager.DataKey.SessionStartTimestamp, out timestampStart);
 
-				var start = DateTime.Parse(timestampStart);
-				var end = DateTime.Parse(timestampEnd);
+				var start = DateTime.Parse(timestampStart, CultureInfo.InvariantCulture);
+				var end = DateTime.Parse(timestampEnd, CultureInfo.InvariantCulture);
         double time = (end - start).TotalSeconds;
         _dataDictionary.Add(GetDataKey(DataType.SessionTime), time.ToString(CultureInfo.InvariantCulture));
 

@@ -135,7 +135,6 @@ public class UiManager : MonoBehaviour
 		gameplayPanel.gameObject.SetActive(true);
 		persistentPanel.gameObject.SetActive(true);
 		Core.Adverts.Videos.IsAvailable("default");
-		AdsManager.TryShowInterstitialOnGameStart();
 	}
 
 	private void ScaleCanvas()

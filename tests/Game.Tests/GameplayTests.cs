@@ -7,6 +7,10 @@ using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
 
+/// <summary>
+/// G2 move, G3 complete a level, G4 navigate and G16 progress across runs, played by taps on handles the Solver picks
+/// and by presses on the game's buttons.
+/// </summary>
 public class GameplayTests
 {
     // Handles a tap can trigger now, as the `handles` input line lists them.
@@ -45,22 +49,14 @@ public class GameplayTests
         Assert.True(done, "level not solved");
     }
 
-    static string StartWithConfig(string remoteConfig)
+    static void StartWithConfig(string remoteConfig)
     {
         var path = Directory.CreateTempSubdirectory("game-test").FullName;
         File.WriteAllText(Path.Combine(path, "remoteconfig.json"), remoteConfig);
         Play.Game(path);
-        return path;
     }
 
-    // Fresh.Run builds the body's closure anew, so a theory's values reach the body through the process.
-    static void Run(object values, Action body)
-    {
-        AppContext.SetData(nameof(GameplayTests), values);
-        Fresh.Run(body);
-    }
-
-    static T Values<T>() => (T)AppContext.GetData(nameof(GameplayTests));
+    static string Poses() => string.Join(";", LevelManager.Instance.GetBlocks().Select(b => $"{b.transform.localPosition} {b.transform.localEulerAngles}"));
 
     static int Count(string text) => Play.Log.ToString().Split(text).Length - 1;
 
@@ -70,6 +66,7 @@ public class GameplayTests
         Play.Game();
         Load(1);
         var handle = Handles()[0];
+        var other = Handles().First(h => h.axis != handle.axis);
         var block = handle.GetComponentInParent<Block>();
         Vector3 position = block.transform.position;
         Quaternion rotation = block.transform.rotation;
@@ -83,7 +80,10 @@ public class GameplayTests
         Assert.True(GameManager.InputLocked);
         Assert.Equal(1, GameManager.Instance.MovesDone);
 
+        // A tap on another handle while the move runs is not taken.
+        FakeInput.Tap(ScreenPoint(other.transform.position));
         Host.RunUntil(() => !GameManager.InputLocked, 2f);
+        Assert.False(other.axis.IsMoving);
         Assert.False(handle.axis.IsMoving);
         Assert.Equal(1, GameManager.Instance.MovesDone);
         Assert.Equal(slider.maxValue - 1, slider.value);
@@ -168,17 +168,18 @@ public class GameplayTests
         Assert.Contains("LevelSolutionCrowns=3", Play.Log.ToString());
     });
 
-    // Crowns: 3 at or below movesForTwoCrowns, 2 at or below movesForCrown, else 1 (level 1 is solved in one move).
+    // Crowns: 3 at or below movesForTwoCrowns, 2 at or below movesForCrown, else 1. The limits are set around the
+    // fewest moves (the Solver's), which the level is then solved in.
     [Theory]
-    [InlineData(1, 3, 3)]
-    [InlineData(0, 1, 2)]
-    [InlineData(0, 0, 1)]
-    public void G3_CrownsByMovesAgainstLevelLimits(int movesForTwoCrowns, int movesForCrown, int crowns) => Run((movesForTwoCrowns, movesForCrown, crowns), () =>
+    [InlineData(0, 2, 3)]
+    [InlineData(-1, 0, 2)]
+    [InlineData(-1, -1, 1)]
+    public void G3_CrownsByMovesAgainstLevelLimits(int twoCrownsOffset, int oneCrownOffset, int crowns) => Fresh.Run(() =>
     {
-        var (movesForTwoCrowns, movesForCrown, crowns) = Values<(int, int, int)>();
         Play.Game();
+        int moves = Solver.SolveLevel().Sum(s => s.Count);
         var level = LevelManager.Instance.CurrentLevel;
-        (level.movesForTwoCrowns, level.movesForCrown) = (movesForTwoCrowns, movesForCrown);
+        (level.movesForTwoCrowns, level.movesForCrown) = (moves + twoCrownsOffset, moves + oneCrownOffset);
         Solve();
         Assert.Equal(crowns, LevelManager.Instance.GetCrownsForLevel(0));
         Assert.Equal(crowns, GameManager.CrownsAmount);
@@ -211,9 +212,8 @@ public class GameplayTests
     [Theory]
     [InlineData(0, "0,1,1")]
     [InlineData(1, "0,0,0")]
-    public void G3_LevelEndInterstitialEveryIntervalPlusOne(int adFreeSessions, string adsAfterEachLevel) => Run((adFreeSessions, adsAfterEachLevel), () =>
+    public void G3_LevelEndInterstitialEveryIntervalPlusOne(int adFreeSessions, string adsAfterEachLevel) => Fresh.Run(() =>
     {
-        var (adFreeSessions, adsAfterEachLevel) = Values<(int, string)>();
         StartWithConfig("{\"INTERSTITIAL_LEVEL_END_INTERVAL\": 1, \"INTERSTITIAL_FREE_SESSIONS\": " + adFreeSessions + "}");
         var ads = new int[3];
         for (int i = 0; i < 3; i++)
@@ -224,12 +224,13 @@ public class GameplayTests
         Assert.Equal(adsAfterEachLevel, string.Join(",", ads));
     });
 
+    // After the 2nd level of a chapter past the first the rate-me popup replaces the interstitial (interval 0: one at
+    // every level end), at most twice a session and never once rated.
     [Theory]
     [InlineData(false, "popup,popup,ad")]
     [InlineData(true, "ad,ad,ad")]
-    public void G3_RateMePopupReplacesInterstitialAfterSecondLevelOfLaterChapter(bool rated, string shown) => Run((rated, shown), () =>
+    public void G3_RateMePopupReplacesInterstitialAfterSecondLevelOfLaterChapter(bool rated, string shown) => Fresh.Run(() =>
     {
-        var (rated, shown) = Values<(bool, string)>();
         StartWithConfig("{\"INTERSTITIAL_LEVEL_END_INTERVAL\": 0, \"INTERSTITIAL_FREE_SESSIONS\": 0}");
         DataManager.SetBool(DataManager.DataKey.HasUserRatedApp, rated);
         LevelManager.UnlockChapter(1);
@@ -260,19 +261,19 @@ public class GameplayTests
         Assert.Equal(0, LevelManager.Instance.CurrentLevelId);
         Play.Lines("press NextLevelButton");
 
-        var block = Handles()[0].GetComponentInParent<Block>();
-        Quaternion rotation = block.transform.rotation;
+        string start = Poses();
         Tap(Handles()[0].transform.position);
-        Assert.Equal(1, GameManager.Instance.MovesDone);
+        Assert.NotEqual(start, Poses());
         Play.Lines("press RestartButton");
         Assert.Equal(1, LevelManager.Instance.CurrentLevelId);
         Assert.Equal(0, GameManager.Instance.MovesDone);
+        Assert.Equal(start, Poses());
 
         Tap(Handles()[0].transform.position);
         Play.Lines("press NavMenuButton", "press NavRestartButton");
         Assert.Equal(1, LevelManager.Instance.CurrentLevelId);
         Assert.Equal(0, GameManager.Instance.MovesDone);
-        Assert.Contains(LevelManager.Instance.GetBlocks(), b => b.transform.rotation == rotation);
+        Assert.Equal(start, Poses());
     });
 
     [Fact]

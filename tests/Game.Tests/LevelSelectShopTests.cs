@@ -5,20 +5,10 @@ using UnityEngine;
 using UnityEngine.Headless;
 using UnityEngine.UI;
 using Xunit;
-using Object = UnityEngine.Object;
 
 public class LevelSelectShopTests
 {
     static LevelsPanelController Levels => UiManager.Instance.levelsPanel;
-
-    /// <summary>Fresh.Run makes the body's object anew in the fresh context, so a theory's values travel through AppContext.</summary>
-    static void Run(object args, Action body)
-    {
-        AppContext.SetData(nameof(LevelSelectShopTests), args);
-        Fresh.Run(body);
-    }
-
-    static T Args<T>() => (T)AppContext.GetData(nameof(LevelSelectShopTests));
 
     /// <summary>Writes progress through the game's own data calls into a fresh save, then starts the game on it.</summary>
     static void Seed(Action data)
@@ -33,7 +23,7 @@ public class LevelSelectShopTests
 
     static string Label(Component root, string name) => root.GetComponentsInChildren<Text>(true).First(t => t.name == name).text;
 
-    /// <summary>The smallest and largest value of a reading over one 1.7 s lock-wiggle loop.</summary>
+    /// <summary>The smallest and largest value of a reading over 1.8 s: one lock-wiggle loop, one tile-border pulse.</summary>
     static (float min, float max) Sample(Func<float> read)
     {
         float min = float.MaxValue, max = float.MinValue;
@@ -72,7 +62,7 @@ public class LevelSelectShopTests
         Assert.Equal("30", Label(Levels, "CrownsText"));
         var tiles = Levels.ActivePanel.GetComponentsInChildren<LevelTile>();
         Assert.Equal(9, tiles.Length);
-        // Level 10: three crowns, small number, glowing path thumbnail; level 11 (current): big number and the pulse.
+        // Level 10: three crowns, small number, glowing path thumbnail; level 11 (current, no crowns): big number and the pulse.
         Assert.Equal("10", Label(tiles[0], "SmallNumber"));
         Assert.True(tiles[0].transform.Find("Crowns/ThreeCrowns").gameObject.activeInHierarchy);
         Assert.True(tiles[0].GetComponentInChildren<RawImage>().texture is RenderTexture);
@@ -115,9 +105,8 @@ public class LevelSelectShopTests
     [Theory]
     [InlineData("AcceptRewardButton", 2, 1)]
     [InlineData("AdRewardButton", 4, 2)]
-    public void G8_UnlockChapterWithCrownsRewardsAndStartsItsFirstLevel(string button, int bricks, int hints) => Run((button, bricks, hints), () =>
+    public void G8_UnlockChapterWithCrownsRewardsAndStartsItsFirstLevel(string button, int bricks, int hints) => Fresh.Run(() =>
     {
-        var (button, bricks, hints) = Args<(string, int, int)>();
         Crowns(15);
         Play.Lines("press MenuButton", "press RightArrowButton");
         var unlock = Levels.ActivePanel.unlockPanel;
@@ -148,15 +137,15 @@ public class LevelSelectShopTests
     [InlineData(1, 15, true)]
     [InlineData(4, 59, false)]
     [InlineData(4, 60, true)]
-    public void G8_ChapterUnlockNeedsItsCrownCost(int chapter, int crowns, bool unlocks) => Run((chapter, crowns, unlocks), () =>
+    public void G8_ChapterUnlockNeedsItsCrownCost(int chapter, int crowns, bool unlocks) => Fresh.Run(() =>
     {
-        var (chapter, crowns, unlocks) = Args<(int, int, bool)>();
         Crowns(crowns);
         Play.Lines("press MenuButton", "press Dot " + (chapter + 1));
         var unlock = Levels.ActivePanel.unlockPanel;
         Assert.Equal($"{crowns}/{LevelManager.Instance.CrownsRequiredForChapter(chapter)}", Label(unlock, "UnlockCrownsText"));
         Assert.Equal(unlocks, Sample(() => LockAngle(unlock)).max > 1f);
         Assert.Equal(unlocks, unlock.GetComponentInChildren<Button>().enabled);
+        Assert.Equal(unlocks && chapter == 1, unlock.TutorialVisible);
 
         Levels.UnlockPanelClicked();
         Assert.Equal(unlocks, LevelManager.IsChapterUnlocked(chapter));
@@ -192,9 +181,8 @@ public class LevelSelectShopTests
     [InlineData("hintPack", 5, true)]
     [InlineData("fullGame", 7, false)]
     [InlineData("deluxePack", 7, false)]
-    public void G9_PaywallOnlyWithoutChapterPurchase(string owned, int page, bool paywall) => Run((owned, page, paywall), () =>
+    public void G9_PaywallOnlyWithoutChapterPurchase(string owned, int page, bool paywall) => Fresh.Run(() =>
     {
-        var (owned, page, paywall) = Args<(string, int, bool)>();
         if (owned != null) Core.Store.MarkPurchasedForTest(owned);
         Play.Game();
         Play.Lines("press MenuButton", "press Dot 8");
@@ -232,5 +220,19 @@ public class LevelSelectShopTests
 
         Play.Lines("press ShopCloseButton");
         Assert.Equal(UiManager.UiState.LevelSelect, UiManager.CurrentState);
+    });
+
+    // An owned pack's button sells its consumable version; owned chapters leave both chapter packs closed.
+    [Theory]
+    [InlineData("hintPack", "HintPackButton", "hintPack_consumable")]
+    [InlineData("fullGame", "FullGameButton", null)]
+    [InlineData("fullGame", "DeluxePackButton", null)]
+    public void G10_OwnedPacksAskForTheirConsumableOrNothing(string owned, string button, string asked) => Fresh.Run(() =>
+    {
+        Core.Store.MarkPurchasedForTest(owned);
+        Play.Game();
+        Play.Lines("press MenuButton", "press ShopButton", "press " + button);
+        var lines = Play.Log.ToString().Split('\n').Select(l => l.TrimEnd()).Where(l => l.StartsWith("Store:"));
+        Assert.Equal(asked == null ? new string[0] : new[] { $"Store: purchase of '{asked}' requested; billing stand-in answers unpaid" }, lines);
     });
 }

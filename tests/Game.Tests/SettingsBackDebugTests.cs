@@ -147,15 +147,30 @@ public class SettingsBackDebugTests
     [InlineData("press MenuButton|press ShopButton", State.LevelSelect)]
     [InlineData("press HintButton", State.Gameplay)]
     [InlineData("back", State.Gameplay)]
-    public void G12_BackLeavesEachScreenOnce(string lines, State after) => Run((lines, after), () =>
+    public void G12_BackLeavesEachScreenOnce(string lines, State after) => Run((lines, (int)after), () =>
     {
-        var (lines, after) = Values<(string, State)>();
+        var (lines, after) = Values<(string, int)>();
         // Level 8: the hint button shows; with no hints it opens the shop from gameplay.
         Seed(() => DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, 7, true));
         Play.Lines(lines.Split('|'));
         Assert.NotEqual(State.Gameplay, UiManager.CurrentState);
         Play.Lines("back");
-        Assert.Equal(after, UiManager.CurrentState);
+        Assert.Equal((State)after, UiManager.CurrentState);
+    });
+
+    [Fact]
+    public void G12_BackWaitsWhileChapterUnlockTutorialShows() => Fresh.Run(() =>
+    {
+        // Skipping level 9 with 12 crowns reaches 15, so chapter 2 opens in level select with its unlock tutorial.
+        Seed(() =>
+        {
+            DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, 8, true);
+            DataManager.SetInt(DataManager.DataKey.CrownsAmount, 12, true);
+        });
+        Play.Lines("press SkipLevelButton");
+        Assert.True(Levels.ActivePanel.unlockPanel.TutorialVisible);
+        Play.Lines("back");
+        Assert.Equal(State.LevelSelect, UiManager.CurrentState);
     });
 
     [Fact]
@@ -185,7 +200,7 @@ public class SettingsBackDebugTests
         Assert.False(UiManager.Instance.gameplayPanel.RateMePopupVisible);
         Assert.Equal(11, LevelManager.Instance.CurrentLevelId);
         Assert.Equal(rated, DataManager.GetBool(DataManager.DataKey.HasUserRatedApp));
-        Assert.Equal(rated, Saved.Contains("\"HasUserRatedApp\":true"));
+        Assert.Equal(rated, Saved.Contains("\"HasUserRatedApp\":1"));
         Assert.Equal(rated ? 1 : 0, Count("Rating: rate page opened"));
     });
 
@@ -215,9 +230,9 @@ public class SettingsBackDebugTests
     [Theory]
     [InlineData(8, 8, State.LevelSelect)]
     [InlineData(107, 107, State.Gameplay)]
-    public void G19_SkipLevelIntoLockedChapterOpensItAndLastLevelRefuses(int from, int to, State state) => Run((from, to, state), () =>
+    public void G19_SkipLevelIntoLockedChapterOpensItAndLastLevelRefuses(int from, int to, State state) => Run((from, to, (int)state), () =>
     {
-        var (from, to, state) = Values<(int, int, State)>();
+        var (from, to, state) = Values<(int, int, int)>();
         Seed(() =>
         {
             DataManager.SetInt(DataManager.DataKey.UnlockedChaptersMask, from == 107 ? 4095 : 1, true);
@@ -226,7 +241,7 @@ public class SettingsBackDebugTests
         Assert.True(Ui.Press("SkipLevelButton"));
         Host.RunSeconds(1.5f);
         Assert.Equal(to, LevelManager.Instance.CurrentLevelId);
-        Assert.Equal(state, UiManager.CurrentState);
+        Assert.Equal((State)state, UiManager.CurrentState);
         Assert.Equal(from == 107 ? 0 : 3, GameManager.CrownsAmount);
         if (from == 8) Assert.Equal(1, Levels.ActivePanel.PanelId);
     });
