@@ -82,7 +82,7 @@ public class FinalLevelTests
         Assert.Empty(FakeBlocks());
         Assert.Same(GameManager.Instance.MainCamera.transform, lm.GetBackground().transform.parent);
         Assert.Equal(0, DataManager.GetInt(DataManager.DataKey.LastPlayedLevel));
-        Assert.Equal(3, lm.GetCrownsForLevel(107)); // 51 moves, within movesForTwoCrowns 62
+        Assert.Equal(3, lm.GetCrownsForLevel(107)); // the 41 moves and the solver's, within movesForTwoCrowns 62
         Assert.DoesNotContain("out of range", Play.Log.ToString()); // no level past the last is unlocked
     });
 

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.Headless;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -71,8 +72,8 @@ public class PowerupTests
         GameManager.Instance.AddBrickPowerups(2);
         var removable = LevelManager.Instance.GetBlocks().Single(b => b.IsRemovable);
         var effect = Object.FindObjectOfType<PathRenderer>().GetComponent<MeshRenderer>();
-        UnityEngine.Headless.Ui.Press("BrickButton");
-        UnityEngine.Headless.Host.RunFrames(10);
+        Ui.Press("BrickButton");
+        Host.RunFrames(10);
         Assert.True(GameManager.InputLocked);
         Assert.True(effect.enabled);
         Assert.Same(LevelManager.BlockEffectMaterial, effect.sharedMaterial);
@@ -121,8 +122,8 @@ public class PowerupTests
         GameManager.Instance.AddBrickPowerups(1);
         GameManager.Instance.AddHintPowerups(1);
         Play.Lines("press HintButton");
-        UnityEngine.Headless.Ui.Press("BrickButton");
-        UnityEngine.Headless.Host.RunFrames(10);
+        Ui.Press("BrickButton");
+        Host.RunFrames(10);
         Assert.False(Hint.IsVisible);
         Play.Lines("wait 1");
         Assert.True(Hint.IsVisible);
