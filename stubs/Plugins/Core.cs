@@ -25,7 +25,7 @@ namespace Database
 
 namespace Valtanix.Advertisements
 {
-    public enum VideoPlaybackResult { Finished, Skipped, Failed }
+    public enum VideoPlaybackResult { Finished }
 }
 
 namespace Valtanix.Audio

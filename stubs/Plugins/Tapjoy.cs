@@ -1,6 +1,5 @@
-// Stand-in for the Tapjoy ad SDK's scene bindings (TapjoyUnity.Internal): the SDK side keeps the scenes it is told about and logs each change.
+// Stand-in for the Tapjoy ad SDK's scene bindings (TapjoyUnity.Internal): the SDK side logs each scene change it is told about.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -15,19 +14,9 @@ namespace TapjoyUnity.Internal
     {
         public sealed class SceneCompat
         {
-            public readonly Scene scene;
-            public readonly bool valid;
-            public readonly int buildIndex;
-            public readonly string name, path;
+            public readonly string name;
 
-            public SceneCompat(Scene scene, bool valid, int buildIndex, string name, string path)
-            {
-                this.scene = scene;
-                this.valid = valid;
-                this.buildIndex = buildIndex;
-                this.name = name;
-                this.path = path;
-            }
+            public SceneCompat(Scene scene, bool valid, int buildIndex, string name, string path) => this.name = name;
         }
     }
 
@@ -38,26 +27,13 @@ namespace TapjoyUnity.Internal
         public static Func<int, UnityCompat.SceneCompat> GetSceneAt;
         public static Func<object, string> ToJson;
 
-        private static readonly List<UnityCompat.SceneCompat> scenes = new List<UnityCompat.SceneCompat>();
-        public static IReadOnlyList<UnityCompat.SceneCompat> Scenes => scenes;
-        public static UnityCompat.SceneCompat ActiveScene { get; private set; }
-
         public static void OnActiveSceneChanged(UnityCompat.SceneCompat oldScene, UnityCompat.SceneCompat newScene)
-        {
-            ActiveScene = newScene;
-            Debug.Log("Tapjoy: active scene '" + oldScene.name + "' -> '" + newScene.name + "'");
-        }
+            => Debug.Log("Tapjoy: active scene '" + oldScene.name + "' -> '" + newScene.name + "'");
 
         public static void OnSceneLoaded(UnityCompat.SceneCompat scene, int mode)
-        {
-            scenes.Add(scene);
-            Debug.Log("Tapjoy: scene loaded '" + scene.name + "' (mode " + mode + ")");
-        }
+            => Debug.Log("Tapjoy: scene loaded '" + scene.name + "' (mode " + mode + ")");
 
         public static void OnSceneUnloaded(UnityCompat.SceneCompat scene)
-        {
-            scenes.RemoveAll(s => s.name == scene.name);
-            Debug.Log("Tapjoy: scene unloaded '" + scene.name + "'");
-        }
+            => Debug.Log("Tapjoy: scene unloaded '" + scene.name + "'");
     }
 }

@@ -7,7 +7,6 @@ namespace UnityEngine
 
         public Vector3 center { get; set; }
         public Vector3 extents { get; set; }
-        public Vector3 size { get => extents * 2f; set => extents = value * 0.5f; }
         public Vector3 min { get => center - extents; set => SetMinMax(value, max); }
         public Vector3 max { get => center + extents; set => SetMinMax(min, value); }
 

@@ -5,8 +5,8 @@ namespace UnityEngine
     {
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float fieldOfView { get; set; } = 60f;
-        public float nearClipPlane { get; set; } = 0.3f;
+        public float fieldOfView { get; } = 60f;
+        public float nearClipPlane { get; } = 0.3f;
         public Color backgroundColor { get; set; }
         public RenderTexture targetTexture { get; set; }
 

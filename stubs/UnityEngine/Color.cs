@@ -23,10 +23,6 @@ namespace UnityEngine
         }
 
         public static Color operator *(Color c, float f) => new Color(c.r * f, c.g * f, c.b * f, c.a * f);
-        public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-        public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
-        public static bool operator ==(Color x, Color y) => (Vector4)x == (Vector4)y;
-        public static bool operator !=(Color x, Color y) => !(x == y);
 
         public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
         public override bool Equals(object o) => o is Color c && Equals(c);

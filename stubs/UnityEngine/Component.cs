@@ -12,11 +12,8 @@ namespace UnityEngine
 
         public GameObject gameObject => go;
         public Transform transform => go.tf;
-        public string tag { get => go.tag; set => go.tag = value; }
         public bool CompareTag(string tag) => go.CompareTag(tag);
         public T GetComponent<T>() => go.GetComponent<T>();
-        public Component GetComponent(Type type) => go.GetComponent(type);
-        public T[] GetComponents<T>() => go.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => go.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => go.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
@@ -59,11 +56,6 @@ namespace UnityEngine
             Host.routines.Add(c);
             Host.Step(c);
             return c;
-        }
-
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine != null && routine.owner == this) routine.done = true;
         }
 
         public void StopAllCoroutines() => Host.StopRoutines(this);

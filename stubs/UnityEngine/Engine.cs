@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime => Host.FrameTime;
         public static float time => (float)Host.now;
         public static float timeSinceLevelLoad => (float)(Host.now - Host.levelLoadTime);
-        public static int frameCount => Host.frame;
     }
 
     public static partial class Application
@@ -42,15 +41,9 @@ namespace UnityEngine
     public static partial class Debug
     {
         public static void Log(object message) => Console.Out.WriteLine(message);
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarning(object message) => Console.Out.WriteLine("Warning: " + message);
-        public static void LogWarning(object message, Object context) => LogWarning(message);
         public static void LogError(object message) => Console.Out.WriteLine("Error: " + message);
-        public static void LogError(object message, Object context) => LogError(message);
         public static void LogException(Exception exception) => Console.Out.WriteLine("Exception: " + exception);
-        public static void Assert(bool condition) { if (!condition) LogError("Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) LogError(message); }
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -59,23 +52,16 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public class HeaderAttribute : Attribute
     {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
-    public class SpaceAttribute : Attribute
-    {
-        public readonly float height;
-        public SpaceAttribute() : this(8f) { }
-        public SpaceAttribute(float height) { this.height = height; }
-    }
+    public class SpaceAttribute : Attribute { }
 
     [AttributeUsage(AttributeTargets.Field)]
     public sealed class RangeAttribute : Attribute
     {
-        public readonly float min, max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
@@ -83,15 +69,13 @@ namespace UnityEngine
     {
         internal readonly Type[] types;
         public RequireComponent(Type requiredComponent) { types = new[] { requiredComponent }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2) { types = new[] { requiredComponent, requiredComponent2 }; }
-        public RequireComponent(Type requiredComponent, Type requiredComponent2, Type requiredComponent3) { types = new[] { requiredComponent, requiredComponent2, requiredComponent3 }; }
     }
 
     [AttributeUsage(AttributeTargets.Class)]
     public sealed class ExecuteInEditMode : Attribute { }
 
     [Flags]
-    public enum HideFlags { None = 0, HideAndDontSave = 61 }
+    public enum HideFlags { HideAndDontSave = 61 }
 
     public enum Space { World = 0, Self = 1 }
 

@@ -13,7 +13,6 @@ namespace UnityEngine
         [NonSerialized] internal SceneData sceneData;
         [NonSerialized] internal bool activeSelfF = true;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, false, Host.TargetScene) { }
 
         public GameObject(string name, params Type[] components) : this(name, Array.IndexOf(components, typeof(RectTransform)) >= 0, Host.TargetScene)
@@ -101,13 +100,6 @@ namespace UnityEngine
         {
             foreach (var c in components) if (type.IsInstanceOfType(c)) return c;
             return null;
-        }
-
-        public T[] GetComponents<T>()
-        {
-            var list = new List<T>();
-            foreach (var c in components) if (c is T t) list.Add(t);
-            return list.ToArray();
         }
 
         public T GetComponentInChildren<T>(bool includeInactive = false)

@@ -113,8 +113,6 @@ namespace UnityEngine.Headless
     {
         internal static readonly Queue<Action> frames = new Queue<Action>();
 
-        public static int PendingFrames => frames.Count;
-
         // Frame 1: touch Began and mouse button 0 down at the point; frame 2: touch Ended and button up.
         public static void Tap(Vector2 screenPos)
         {

@@ -73,13 +73,11 @@ namespace UnityEngine
             return list;
         }
 
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, default, default);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, default, default);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, position, rotation);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, position, rotation);
+        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent);
 
         // Deep copy of the hierarchy; serialized fields copied, references into the copied hierarchy remapped.
-        static Object Clone(Object original, Transform parent, bool hasPose, Vector3 pos, Quaternion rot)
+        static Object Clone(Object original, Transform parent)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             var src = original as GameObject ?? (original as Component)?.go;
@@ -91,7 +89,6 @@ namespace UnityEngine
                 o.objName = original.name + "(Clone)";
                 return o;
             }
-            if (!hasPose && parent == null) { hasPose = true; pos = src.tf.position; rot = src.tf.rotation; }
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component, Component)>();
             Host.BeginBatch();
@@ -101,7 +98,7 @@ namespace UnityEngine
                 root.objName = src.objName + "(Clone)";
                 foreach (var (s, d) in pairs) CopyFields(s, d, map);
                 if (parent != null) root.tf.SetParent(parent, false);
-                if (hasPose) { root.tf.position = pos; root.tf.rotation = rot; }
+                else { root.tf.position = src.tf.position; root.tf.rotation = src.tf.rotation; }
                 foreach (var (_, d) in pairs) if (d is MonoBehaviour mb) Host.Request(mb);
                 return original is GameObject ? root : map[original];
             }

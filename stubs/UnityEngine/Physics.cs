@@ -39,7 +39,7 @@ namespace UnityEngine
             foreach (var c in Colliders(layerMask))
             {
                 if (!c.Cast(ray, radius, out float t, out Vector3 normal) || t > maxDistance || (found && t >= hitInfo.distance)) continue;
-                hitInfo = new RaycastHit { collider = c, distance = t, normal = normal, point = ray.GetPoint(t) - normal * radius };
+                hitInfo = new RaycastHit { collider = c, distance = t, point = ray.GetPoint(t) - normal * radius };
                 found = true;
             }
             return found;
@@ -49,7 +49,6 @@ namespace UnityEngine
     public partial struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; internal set; }
         public Transform transform => collider != null ? collider.transform : null;

@@ -41,7 +41,6 @@ namespace UnityEngine
                 else { ay = Math.Atan2(-m20, m00); az = 0; }
                 return new Vector3(Deg360(ax), Deg360(ay), Deg360(az));
             }
-            set => this = Euler(value);
         }
 
         static float Deg360(double rad)
@@ -114,9 +113,6 @@ namespace UnityEngine
             Vector3 t = 2f * Vector3.Cross(u, v);
             return v + q.w * t + Vector3.Cross(u, t);
         }
-
-        public static bool operator ==(Quaternion a, Quaternion b) => Dot(a, b) > 0.999999f;
-        public static bool operator !=(Quaternion a, Quaternion b) => !(a == b);
 
         public bool Equals(Quaternion o) => x.Equals(o.x) && y.Equals(o.y) && z.Equals(o.z) && w.Equals(o.w);
         public override bool Equals(object o) => o is Quaternion q && Equals(q);

@@ -11,7 +11,6 @@ namespace UnityEngine
         internal string sceneName;
         internal SceneManagement.LoadSceneMode mode;
         public bool isDone { get; internal set; }
-        public float progress { get; internal set; }
     }
 }
 
@@ -34,11 +33,8 @@ namespace UnityEngine.SceneManagement
         public string name => d?.name;
         public string path => d?.path;
         public int buildIndex => d?.buildIndex ?? -1;
-        public bool isLoaded => d != null && d.loaded;
         public bool IsValid() => d != null && d.valid;
 
-        public static bool operator ==(Scene a, Scene b) => a.d == b.d;
-        public static bool operator !=(Scene a, Scene b) => a.d != b.d;
         public bool Equals(Scene other) => d == other.d;
         public override bool Equals(object obj) => obj is Scene s && s.d == d;
         public override int GetHashCode() => d?.GetHashCode() ?? 0;
@@ -115,7 +111,6 @@ namespace UnityEngine.SceneManagement
             {
                 var op = queue.Dequeue();
                 Load(op.sceneName, op.mode);
-                op.progress = 1f;
                 op.isDone = true;
             }
         }
@@ -159,14 +154,6 @@ namespace UnityEngine.SceneManagement
             s.valid = false;
             loaded.Remove(s);
             sceneUnloaded?.Invoke(new Scene(s));
-        }
-
-        internal static void ResetState()
-        {
-            registered.Clear();
-            loaded.Clear();
-            queue.Clear();
-            active = building = ddol = null;
         }
     }
 }

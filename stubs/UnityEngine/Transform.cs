@@ -40,7 +40,6 @@ namespace UnityEngine
         public Vector3 forward => rotation * Vector3.forward;
 
         public Transform parent { get => parentT; set => SetParent(value, true); }
-        public Transform root => parentT == null ? this : parentT.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
@@ -81,7 +80,6 @@ namespace UnityEngine
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
 
-        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
         public void Translate(Vector3 translation, Space relativeTo) =>
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
 
@@ -101,9 +99,6 @@ namespace UnityEngine
             position = point + q * (position - point);
             rotation = q * rotation;
         }
-
-        public void LookAt(Transform target) => LookAt(target.position);
-        public void LookAt(Vector3 worldPosition) => rotation = Quaternion.LookRotation(worldPosition - position, Vector3.up);
 
         public Transform Find(string path)
         {
@@ -130,8 +125,8 @@ namespace UnityEngine
     // Layout truth is localPosition; anchoredPosition is read and written relative to the anchor reference in the parent's rect.
     public partial class RectTransform : Transform
     {
-        public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
-        public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMin { get; } = new Vector2(0.5f, 0.5f);
+        public Vector2 anchorMax { get; } = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
 

@@ -10,15 +10,6 @@ public class EditorTests
 {
     static LevelEditorManager Editor => LevelEditorManager.Instance;
 
-    /// <summary>Fresh.Run makes the body's object anew in the fresh context, so a theory's values travel through AppContext.</summary>
-    static void Run(object args, Action body)
-    {
-        AppContext.SetData(nameof(EditorTests), args);
-        Fresh.Run(body);
-    }
-
-    static T Args<T>() => (T)AppContext.GetData(nameof(EditorTests));
-
     /// <summary>A click on the screen point of a world point (e.g. the middle of a cell's top face).</summary>
     static string Click(float x, float y, float z)
     {
@@ -187,9 +178,8 @@ public class EditorTests
     [Theory]
     [InlineData("RightButton", 2)]
     [InlineData("LeftButton", -2)]
-    public void E3_DepthSortPutsATouchingBlockInFrontOrBehind(string side, int offset) => Run((side, offset), () =>
+    public void E3_DepthSortPutsATouchingBlockInFrontOrBehind(string side, int offset) => Fresh.Run(() =>
     {
-        var (side, offset) = Args<(string, int)>();
         Play.Editor();
         Play.Lines("press " + side, "press CheckpointModeButton", "press UpButton", "press StageButton");
         Assert.Equal(LevelEditorManager.LevelEditorStage.BlockShuffle, Editor.EditorStage);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using UnityEngine;
 using UnityEngine.Headless;
 using UnityEngine.UI;
 using Xunit;
@@ -13,12 +11,12 @@ public class FinalLevelTests
     /// <summary>Starts the game on a save whose chapters and levels are all open, last played level 108 (id 107).</summary>
     static void StartOnFinalLevel()
     {
-        var path = Directory.CreateTempSubdirectory("game-test").FullName;
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", path);
-        DataManager.SetString(DataManager.DataKey.UnlockedLevels, new string('1', 108), true);
-        DataManager.SetInt(DataManager.DataKey.UnlockedChaptersMask, 0xFFF, true);
-        DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, 107, true);
-        Play.Game(path);
+        Play.Seed(() =>
+        {
+            DataManager.SetString(DataManager.DataKey.UnlockedLevels, new string('1', 108), true);
+            DataManager.SetInt(DataManager.DataKey.UnlockedChaptersMask, 0xFFF, true);
+            DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, 107, true);
+        });
         Assert.Equal(107, LevelManager.Instance.CurrentLevelId);
     }
 

@@ -18,37 +18,6 @@ public class GameplayTests
 
     static Vector3 ScreenPoint(Vector3 world) => GameManager.Instance.MainCamera.WorldToScreenPoint(world);
 
-    static void Tap(Vector3 world)
-    {
-        var p = ScreenPoint(world);
-        Play.Lines(FormattableString.Invariant($"tap {p.x} {p.y}"));
-    }
-
-    static void Load(int id)
-    {
-        bool done = false;
-        Action finished = () => done = true;
-        LevelManager.Instance.OnLevelLoadFinished += finished;
-        LevelManager.LoadLevel(id);
-        Assert.True(Host.RunUntil(() => done, 10f));
-        LevelManager.Instance.OnLevelLoadFinished -= finished;
-    }
-
-    // Plays the current level to its end: each tap is on a visible handle of a first move the Solver finds.
-    static void Solve()
-    {
-        bool done = false;
-        Action completed = () => done = true;
-        GameManager.Instance.OnLevelCompleted += completed;
-        for (int i = 0; i < 20 && !done; i++)
-        {
-            var next = Solver.SolveLevel().Select(s => s.Peek()).ToList();
-            Tap(Handles().First(h => next.Contains(h.axis)).transform.position);
-        }
-        GameManager.Instance.OnLevelCompleted -= completed;
-        Assert.True(done, "level not solved");
-    }
-
     static void StartWithConfig(string remoteConfig)
     {
         var path = Directory.CreateTempSubdirectory("game-test").FullName;
@@ -58,13 +27,11 @@ public class GameplayTests
 
     static string Poses() => string.Join(";", LevelManager.Instance.GetBlocks().Select(b => $"{b.transform.localPosition} {b.transform.localEulerAngles}"));
 
-    static int Count(string text) => Play.Log.ToString().Split(text).Length - 1;
-
     [Fact]
     public void G2_TapOnHandleMovesBlockAndCountsMove() => Fresh.Run(() =>
     {
         Play.Game();
-        Load(1);
+        Play.Load(1);
         var handle = Handles()[0];
         var other = Handles().First(h => h.axis != handle.axis);
         var block = handle.GetComponentInParent<Block>();
@@ -98,7 +65,7 @@ public class GameplayTests
     public void G2_TapOnBlockNextToHandleMovesIt() => Fresh.Run(() =>
     {
         Play.Game();
-        Load(1);
+        Play.Load(1);
         var handle = Handles().First(h => h.axis.MovementType == Axis.MovementTypes.Rotation);
         // The middle of a visible face of the cell under the handle, 0.71 from the handle.
         Vector3 cell = handle.transform.position - 0.5f * handle.transform.up;
@@ -116,7 +83,7 @@ public class GameplayTests
     public void G2_HandleHiddenBehindBlockDoesNotTrigger() => Fresh.Run(() =>
     {
         Play.Game();
-        Load(1);
+        Play.Load(1);
         var handle = Handles()[0];
         var cam = GameManager.Instance.MainCamera.transform;
         // A thin block just in front of the handle: a tap there lands 0.35 from the handle, within the 0.8 reach.
@@ -137,16 +104,16 @@ public class GameplayTests
     public void G2_AttemptCountedOncePerLevelLoad() => Fresh.Run(() =>
     {
         Play.Game();
-        Load(1);
+        Play.Load(1);
         var handle = Handles()[0];
-        Tap(handle.transform.position);
-        Tap(Handles()[0].transform.position);
+        Play.Tap(handle.transform.position);
+        Play.Tap(Handles()[0].transform.position);
         Assert.Equal(2, GameManager.Instance.MovesDone);
         Assert.Equal(1, DataManager.GetAttemptsCount(1));
 
         Play.Lines("press RestartButton");
         Assert.Equal(0, GameManager.Instance.MovesDone);
-        Tap(Handles()[0].transform.position);
+        Play.Tap(Handles()[0].transform.position);
         Assert.Equal(2, DataManager.GetAttemptsCount(1));
     });
 
@@ -154,7 +121,7 @@ public class GameplayTests
     public void G3_SolvingLevelSavesCrownsUnlocksAndLoadsNext() => Fresh.Run(() =>
     {
         Play.Game();
-        Solve();
+        Play.Solve();
         Assert.Equal(1, LevelManager.Instance.CurrentLevelId);
         Assert.NotEmpty(Handles());
         Assert.False(GameManager.InputLocked);
@@ -180,7 +147,7 @@ public class GameplayTests
         int moves = Solver.SolveLevel().Sum(s => s.Count);
         var level = LevelManager.Instance.CurrentLevel;
         (level.movesForTwoCrowns, level.movesForCrown) = (moves + twoCrownsOffset, moves + oneCrownOffset);
-        Solve();
+        Play.Solve();
         Assert.Equal(crowns, LevelManager.Instance.GetCrownsForLevel(0));
         Assert.Equal(crowns, GameManager.CrownsAmount);
     });
@@ -192,18 +159,18 @@ public class GameplayTests
         var level = LevelManager.Instance.CurrentLevel;
         (int two, int one) = (level.movesForTwoCrowns, level.movesForCrown);
         (level.movesForTwoCrowns, level.movesForCrown) = (0, 0);
-        Solve();
+        Play.Solve();
         Assert.Equal(1, GameManager.CrownsAmount);
 
         (level.movesForTwoCrowns, level.movesForCrown) = (two, one);
-        Load(0);
-        Solve();
+        Play.Load(0);
+        Play.Solve();
         Assert.Equal(3, LevelManager.Instance.GetCrownsForLevel(0));
         Assert.Equal(3, GameManager.CrownsAmount);
 
         (level.movesForTwoCrowns, level.movesForCrown) = (0, 0);
-        Load(0);
-        Solve();
+        Play.Load(0);
+        Play.Solve();
         Assert.Equal(3, LevelManager.Instance.GetCrownsForLevel(0));
         Assert.Equal(3, GameManager.CrownsAmount);
     });
@@ -218,8 +185,8 @@ public class GameplayTests
         var ads = new int[3];
         for (int i = 0; i < 3; i++)
         {
-            Solve();
-            ads[i] = Count("Adverts: interstitial");
+            Play.Solve();
+            ads[i] = Play.Count("Adverts: interstitial");
         }
         Assert.Equal(adsAfterEachLevel, string.Join(",", ads));
     });
@@ -237,10 +204,10 @@ public class GameplayTests
         var seen = new string[3];
         for (int i = 0; i < 3; i++)
         {
-            Load(10);
-            int ads = Count("Adverts: interstitial");
-            Solve();
-            seen[i] = UiManager.Instance.gameplayPanel.RateMePopupVisible ? "popup" : Count("Adverts: interstitial") > ads ? "ad" : "none";
+            Play.Load(10);
+            int ads = Play.Count("Adverts: interstitial");
+            Play.Solve();
+            seen[i] = UiManager.Instance.gameplayPanel.RateMePopupVisible ? "popup" : Play.Count("Adverts: interstitial") > ads ? "ad" : "none";
             if (seen[i] == "popup")
             {
                 Assert.Equal(10, LevelManager.Instance.CurrentLevelId);
@@ -262,14 +229,14 @@ public class GameplayTests
         Play.Lines("press NextLevelButton");
 
         string start = Poses();
-        Tap(Handles()[0].transform.position);
+        Play.Tap(Handles()[0].transform.position);
         Assert.NotEqual(start, Poses());
         Play.Lines("press RestartButton");
         Assert.Equal(1, LevelManager.Instance.CurrentLevelId);
         Assert.Equal(0, GameManager.Instance.MovesDone);
         Assert.Equal(start, Poses());
 
-        Tap(Handles()[0].transform.position);
+        Play.Tap(Handles()[0].transform.position);
         Play.Lines("press NavMenuButton", "press NavRestartButton");
         Assert.Equal(1, LevelManager.Instance.CurrentLevelId);
         Assert.Equal(0, GameManager.Instance.MovesDone);
@@ -280,7 +247,7 @@ public class GameplayTests
     public void G4_LevelOfLockedChapterOpensLevelSelectThere() => Fresh.Run(() =>
     {
         Play.Game();
-        Load(8);
+        Play.Load(8);
         Play.Lines("press BrickTutorial", "press NavMenuButton", "press NextLevelButton");
         Assert.Equal(UiManager.UiState.LevelSelect, UiManager.CurrentState);
         Assert.Equal(1, Host.Get<int>(UiManager.Instance.levelsPanel, "currentPanelId"));
@@ -312,12 +279,12 @@ public class GameplayTests
         Fresh.Run(() =>
         {
             Play.Game();
-            Solve();
+            Play.Solve();
             LevelManager.UnlockChapter(1);
             GameManager.Instance.AddHintPowerups(2);
             GameManager.Instance.AddBrickPowerups(1);
             Play.Lines("press NavMenuButton", "press MuteButton");
-            Load(3);
+            Play.Load(3);
             Host.RunFrames(1);
         });
         Fresh.Run(() =>

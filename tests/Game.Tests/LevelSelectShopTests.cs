@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -10,16 +9,7 @@ public class LevelSelectShopTests
 {
     static LevelsPanelController Levels => UiManager.Instance.levelsPanel;
 
-    /// <summary>Writes progress through the game's own data calls into a fresh save, then starts the game on it.</summary>
-    static void Seed(Action data)
-    {
-        var path = Directory.CreateTempSubdirectory("game-test").FullName;
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", path);
-        data();
-        Play.Game(path);
-    }
-
-    static void Crowns(int amount) => Seed(() => DataManager.SetInt(DataManager.DataKey.CrownsAmount, amount, true));
+    static void Crowns(int amount) => Play.Seed(() => DataManager.SetInt(DataManager.DataKey.CrownsAmount, amount, true));
 
     static string Label(Component root, string name) => root.GetComponentsInChildren<Text>(true).First(t => t.name == name).text;
 
@@ -46,7 +36,7 @@ public class LevelSelectShopTests
     [Fact]
     public void G7_LevelSelectShowsCurrentChapterAndTileStartsLevel() => Fresh.Run(() =>
     {
-        Seed(() =>
+        Play.Seed(() =>
         {
             DataManager.SetString(DataManager.DataKey.UnlockedLevels, new string('1', 11).PadRight(108, '0'), true);
             DataManager.SetString(DataManager.DataKey.CrownsCompleted, "3333333333".PadRight(108, '0'), true);

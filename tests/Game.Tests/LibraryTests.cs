@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -11,23 +10,6 @@ public class LibraryTests
 {
     static LevelsPanelController Levels => UiManager.Instance.levelsPanel;
 
-    static void Seed(Action data)
-    {
-        var path = Directory.CreateTempSubdirectory("game-test").FullName;
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", path);
-        data();
-        Play.Game(path);
-    }
-
-    // Fresh.Run builds the body's closure anew, so values reach the body through the process.
-    static void Run(object values, Action body)
-    {
-        AppContext.SetData(nameof(LibraryTests), values);
-        Fresh.Run(body);
-    }
-
-    static T Values<T>() => (T)AppContext.GetData(nameof(LibraryTests));
-
     static RectTransform UiObject(string name, params Type[] components)
     {
         var go = new GameObject(name, new[] { typeof(RectTransform) }.Concat(components).ToArray());
@@ -37,11 +19,10 @@ public class LibraryTests
     [Theory]
     [InlineData(true)]
     [InlineData(false)]
-    public void G20_CrossPromoPicksUrlByWeight(bool interstitial) => Run(interstitial, () =>
+    public void G20_CrossPromoPicksUrlByWeight(bool interstitial) => Fresh.Run(() =>
     {
-        bool inter = Values<bool>();
-        var list = inter ? PMCrossPromoPlayableDataCollection.playableAds_inter : PMCrossPromoPlayableDataCollection.playableAds_video;
-        Func<string> pick = inter ? PMCrossPromoPlayableDataCollection.getPlayableAdURL_inter : PMCrossPromoPlayableDataCollection.getPlayableAdURL_video;
+        var list = interstitial ? PMCrossPromoPlayableDataCollection.playableAds_inter : PMCrossPromoPlayableDataCollection.playableAds_video;
+        Func<string> pick = interstitial ? PMCrossPromoPlayableDataCollection.getPlayableAdURL_inter : PMCrossPromoPlayableDataCollection.getPlayableAdURL_video;
         Assert.Equal("", pick());
         list.Add(new PMCrossPromoPlayableData { chance = 30, playableURL = "a" });
         list.Add(new PMCrossPromoPlayableData { chance = 50, playableURL = "b" });
@@ -109,7 +90,7 @@ public class LibraryTests
     [Fact]
     public void G20_LevelTilesBuildShineMeshesOnThreeCrownLevels() => Fresh.Run(() =>
     {
-        Seed(() =>
+        Play.Seed(() =>
         {
             DataManager.SetString(DataManager.DataKey.UnlockedLevels, "11".PadRight(108, '0'), true);
             DataManager.SetString(DataManager.DataKey.CrownsCompleted, "3".PadRight(108, '0'), true);
@@ -141,9 +122,8 @@ public class LibraryTests
     [Theory]
     [InlineData(0f, true)]
     [InlineData(90f, false)]
-    public void G20_OnlyBlinkImageCarriesShineInItsOwnMesh(float direction, bool scaled) => Run((direction, scaled), () =>
+    public void G20_OnlyBlinkImageCarriesShineInItsOwnMesh(float direction, bool scaled) => Fresh.Run(() =>
     {
-        var (direction, scaled) = Values<(float, bool)>();
         var rt = UiObject("Shine", typeof(OnlyBlinkImage));
         rt.sizeDelta = new Vector2(200f, 50f);
         var image = rt.GetComponent<OnlyBlinkImage>();
@@ -170,7 +150,7 @@ public class LibraryTests
     [Fact]
     public void G20_UnlockableChapterLockPulsesAndSettlesWhenDisabled() => Fresh.Run(() =>
     {
-        Seed(() => DataManager.SetInt(DataManager.DataKey.CrownsAmount, 15, true));
+        Play.Seed(() => DataManager.SetInt(DataManager.DataKey.CrownsAmount, 15, true));
         Play.Lines("press MenuButton", "press RightArrowButton");
         var pulse = Levels.ActivePanel.unlockPanel.GetComponentInChildren<PulseEffect>();
         Assert.True(pulse.enabled);

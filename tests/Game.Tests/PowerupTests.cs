@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Headless;
@@ -7,12 +6,6 @@ using Object = UnityEngine.Object;
 
 public class PowerupTests
 {
-    static string Tap(Vector3 world)
-    {
-        var p = GameManager.Instance.MainCamera.WorldToScreenPoint(world);
-        return FormattableString.Invariant($"tap {p.x:0} {p.y:0}");
-    }
-
     /// <summary>Taps the handles of the Solver's moves (by default: of the whole level).</summary>
     static void Solve(params Block[] blocks)
     {
@@ -20,7 +13,7 @@ public class PowerupTests
             while (moves.Count > 0)
             {
                 var axis = moves.Pop();
-                Play.Lines(Tap(Object.FindObjectsOfType<AxisContainer>().First(c => c.axis == axis && c.CanBeTriggered(c.transform)).transform.position));
+                Play.Tap(Object.FindObjectsOfType<AxisContainer>().First(c => c.axis == axis && c.CanBeTriggered(c.transform)).transform.position);
             }
     }
 
@@ -153,7 +146,7 @@ public class PowerupTests
             if (LevelManager.Instance.CurrentLevelId == 1)
                 Assert.Equal(Solver.SolveLevel()[0].Peek(),
                     Object.FindObjectsOfType<AxisContainer>().Single(c => c.transform.position == target).axis);
-            Play.Lines(Tap(target));
+            Play.Tap(target);
         }
         Assert.Equal(7, DataManager.GetInt(DataManager.DataKey.TutorialsPassed));
         var log = Play.Log.ToString();

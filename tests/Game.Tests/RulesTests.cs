@@ -25,12 +25,6 @@ public class RulesTests
         return cells;
     }
 
-    private static void Load(int levelId)
-    {
-        LevelManager.LoadLevel(levelId);
-        Host.RunUntil(() => LevelManager.Instance.CurrentLevelId == levelId && !GameManager.InputLocked, 10f);
-    }
-
     private static void Move(Axis axis)
     {
         axis.DoMove();
@@ -49,7 +43,7 @@ public class RulesTests
     public void G2_TurnAndSlideMoveCellsAndBack() => Fresh.Run(() =>
     {
         Play.Game();
-        Load(3); // no hand tutorial here: it only knows its own level's handles
+        Play.Load(3); // no hand tutorial here: it only knows its own level's handles
         var turn = Block.Initialize(new SerializableBlock
         {
             pivot = V(0, 5, 0), cells = new List<IntVec3> { V(0, 0, 0), V(1, 0, 0), V(1, 1, 0) },
@@ -93,7 +87,7 @@ public class RulesTests
         // two bars a quarter turn off each.
         foreach (var (levelId, fewestMoves) in new[] { (0, 1), (1, 3), (3, 1), (5, 2) })
         {
-            if (levelId != 0) Load(levelId);
+            if (levelId != 0) Play.Load(levelId);
             var blocks = LevelManager.Instance.GetBlocks();
             Assert.Contains(blocks, b => !ValidCells(b).SequenceEqual(Cells(b)));
 
@@ -111,7 +105,7 @@ public class RulesTests
     public void G3_PathfinderJoinsEveryCheckpointOnlyInTheSolvedLayout() => Fresh.Run(() =>
     {
         Play.Game();
-        Load(5); // a fork: the start, then checkpoints 1 and 2 on two branches, each closed by a turned bar
+        Play.Load(5); // a fork: the start, then checkpoints 1 and 2 on two branches, each closed by a turned bar
         var blocks = LevelManager.Instance.GetBlocks();
         Assert.Equal(new[] { 0, 1, 2 }, LevelManager.Instance.CurrentLevelCheckpoints.Select(c => c.id));
         Assert.False(Verdict());

@@ -1,11 +1,9 @@
 using System;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.Headless;
 using UnityEngine.UI;
 using Xunit;
-using Object = UnityEngine.Object;
 using State = UiManager.UiState;
 
 public class SettingsBackDebugTests
@@ -16,19 +14,8 @@ public class SettingsBackDebugTests
 
     static string Saved => File.ReadAllText(Path.Combine(Play.DataPath, "save.json"));
 
-    static int Count(string text) => Play.Log.ToString().Split(text).Length - 1;
-
-    /// <summary>Writes progress through the game's own data calls into a fresh save, then starts the game on it.</summary>
-    static void Seed(Action data)
-    {
-        var path = Directory.CreateTempSubdirectory("game-test").FullName;
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", path);
-        data();
-        Play.Game(path);
-    }
-
     /// <summary>A save on level 11 (the 2nd level of chapter 2), chapters 1-2 open, then the game started on it.</summary>
-    static void OnLevel11(bool rated = false) => Seed(() =>
+    static void OnLevel11(bool rated = false) => Play.Seed(() =>
     {
         DataManager.SetString(DataManager.DataKey.UnlockedLevels, new string('1', 11).PadRight(108, '0'), true);
         DataManager.SetInt(DataManager.DataKey.UnlockedChaptersMask, 3, true);
@@ -36,40 +23,13 @@ public class SettingsBackDebugTests
         DataManager.SetBool(DataManager.DataKey.HasUserRatedApp, rated, true);
     });
 
-    // Plays the current level to its end: each tap is on a visible handle of a first move the Solver finds.
-    static void Solve()
-    {
-        bool done = false;
-        Action completed = () => done = true;
-        GameManager.Instance.OnLevelCompleted += completed;
-        var camera = GameManager.Instance.MainCamera;
-        for (int i = 0; i < 20 && !done; i++)
-        {
-            var next = Solver.SolveLevel().Select(s => s.Peek()).ToList();
-            var handle = Object.FindObjectsOfType<AxisContainer>().First(h => h.CanBeTriggered(h.transform) && next.Contains(h.axis));
-            var p = camera.WorldToScreenPoint(handle.transform.position);
-            Play.Lines(FormattableString.Invariant($"tap {p.x} {p.y}"));
-        }
-        GameManager.Instance.OnLevelCompleted -= completed;
-        Assert.True(done, "level not solved");
-    }
-
-    // Fresh.Run builds the body's closure anew, so values reach the body through the process.
-    static void Run(object values, Action body)
-    {
-        AppContext.SetData(nameof(SettingsBackDebugTests), values);
-        Fresh.Run(body);
-    }
-
-    static T Values<T>() => (T)AppContext.GetData(nameof(SettingsBackDebugTests));
-
     [Fact]
     public void G11_MuteFromNavMenuAndSettingsIsSavedForTheNextRun()
     {
+        var path = Directory.CreateTempSubdirectory("game-test").FullName;
         Fresh.Run(() =>
         {
-            Play.Game();
-            AppContext.SetData(nameof(SettingsBackDebugTests), Play.DataPath);
+            Play.Game(path);
             Play.Lines("press NavMenuButton", "press MuteButton");
             Assert.True(GameManager.IsGameMuted);
             Assert.Equal(0.5f, Alpha("GameplayPanel/NavMenu/MuteButton/Icon"));
@@ -85,7 +45,7 @@ public class SettingsBackDebugTests
         });
         Fresh.Run(() =>
         {
-            Play.Game(Values<string>());
+            Play.Game(path);
             Assert.True(GameManager.IsGameMuted);
             Assert.Equal(0.5f, Alpha("GameplayPanel/NavMenu/MuteButton/Icon"));
             Assert.Equal(0.5f, Alpha("LevelsPanel/SettingsPanel/SettingsMuteButton"));
@@ -97,12 +57,12 @@ public class SettingsBackDebugTests
     {
         Play.Game();
         Play.Lines("press MenuButton", "press SettingsButton", "press GpgsButton");
-        Assert.Equal(1, Count("GameServices: log-in requested; failed"));
+        Assert.Equal(1, Play.Count("GameServices: log-in requested; failed"));
         Assert.False(Core.Plugins.GameServices.IsLoggedIn());
         Assert.Equal(0.5f, Alpha("LevelsPanel/SettingsPanel/GpgsButton"));
         // The refusal ends the attempt, so the button asks again.
         Play.Lines("press GpgsButton");
-        Assert.Equal(2, Count("GameServices: log-in requested; failed"));
+        Assert.Equal(2, Play.Count("GameServices: log-in requested; failed"));
     });
 
     [Theory]
@@ -113,12 +73,12 @@ public class SettingsBackDebugTests
         Environment.SetEnvironmentVariable("GAME_IS_UE", isUe);
         try
         {
-            Run(shown, () =>
+            Fresh.Run(() =>
             {
                 Play.Game();
                 Play.Lines("press MenuButton", "press SettingsButton", "press GdprButton");
-                Assert.Equal(Values<bool>(), Levels.transform.Find("SettingsPanel/GdprButton").gameObject.activeSelf);
-                Assert.Equal(Values<bool>() ? 1 : 0, Count("Consent: consent form shown"));
+                Assert.Equal(shown, Levels.transform.Find("SettingsPanel/GdprButton").gameObject.activeSelf);
+                Assert.Equal(shown ? 1 : 0, Play.Count("Consent: consent form shown"));
             });
         }
         finally
@@ -147,22 +107,21 @@ public class SettingsBackDebugTests
     [InlineData("press MenuButton|press ShopButton", State.LevelSelect)]
     [InlineData("press HintButton", State.Gameplay)]
     [InlineData("back", State.Gameplay)]
-    public void G12_BackLeavesEachScreenOnce(string lines, State after) => Run((lines, (int)after), () =>
+    public void G12_BackLeavesEachScreenOnce(string lines, State after) => Fresh.Run(() =>
     {
-        var (lines, after) = Values<(string, int)>();
         // Level 8: the hint button shows; with no hints it opens the shop from gameplay.
-        Seed(() => DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, 7, true));
+        Play.Seed(() => DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, 7, true));
         Play.Lines(lines.Split('|'));
         Assert.NotEqual(State.Gameplay, UiManager.CurrentState);
         Play.Lines("back");
-        Assert.Equal((State)after, UiManager.CurrentState);
+        Assert.Equal(after, UiManager.CurrentState);
     });
 
     [Fact]
     public void G12_BackWaitsWhileChapterUnlockTutorialShows() => Fresh.Run(() =>
     {
         // Skipping level 9 with 12 crowns reaches 15, so chapter 2 opens in level select with its unlock tutorial.
-        Seed(() =>
+        Play.Seed(() =>
         {
             DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, 8, true);
             DataManager.SetInt(DataManager.DataKey.CrownsAmount, 12, true);
@@ -177,7 +136,7 @@ public class SettingsBackDebugTests
     public void G12_BackClosesRateMePopupFirst() => Fresh.Run(() =>
     {
         OnLevel11();
-        Solve();
+        Play.Solve();
         Assert.True(UiManager.Instance.gameplayPanel.RateMePopupVisible);
         Play.Lines("back");
         Assert.False(UiManager.Instance.gameplayPanel.RateMePopupVisible);
@@ -189,11 +148,10 @@ public class SettingsBackDebugTests
     [Theory]
     [InlineData("RateMeAcceptButton", true)]
     [InlineData("RateMeCancelButton", false)]
-    public void G13_RateMeAcceptOrCancelThenNextLevel(string button, bool rated) => Run((button, rated), () =>
+    public void G13_RateMeAcceptOrCancelThenNextLevel(string button, bool rated) => Fresh.Run(() =>
     {
-        var (button, rated) = Values<(string, bool)>();
         OnLevel11();
-        Solve();
+        Play.Solve();
         Assert.True(UiManager.Instance.gameplayPanel.RateMePopupVisible);
         Assert.Equal(10, LevelManager.Instance.CurrentLevelId);
         Play.Lines("press " + button);
@@ -201,14 +159,14 @@ public class SettingsBackDebugTests
         Assert.Equal(11, LevelManager.Instance.CurrentLevelId);
         Assert.Equal(rated, DataManager.GetBool(DataManager.DataKey.HasUserRatedApp));
         Assert.Equal(rated, Saved.Contains("\"HasUserRatedApp\":1"));
-        Assert.Equal(rated ? 1 : 0, Count("Rating: rate page opened"));
+        Assert.Equal(rated ? 1 : 0, Play.Count("Rating: rate page opened"));
     });
 
     [Fact]
     public void G13_RatedPlayerIsNotAskedAgain() => Fresh.Run(() =>
     {
         OnLevel11(rated: true);
-        Solve();
+        Play.Solve();
         Assert.False(UiManager.Instance.gameplayPanel.RateMePopupVisible);
         Host.RunSeconds(3f);
         Assert.Equal(11, LevelManager.Instance.CurrentLevelId);
@@ -230,10 +188,9 @@ public class SettingsBackDebugTests
     [Theory]
     [InlineData(8, 8, State.LevelSelect)]
     [InlineData(107, 107, State.Gameplay)]
-    public void G19_SkipLevelIntoLockedChapterOpensItAndLastLevelRefuses(int from, int to, State state) => Run((from, to, (int)state), () =>
+    public void G19_SkipLevelIntoLockedChapterOpensItAndLastLevelRefuses(int from, int to, State state) => Fresh.Run(() =>
     {
-        var (from, to, state) = Values<(int, int, int)>();
-        Seed(() =>
+        Play.Seed(() =>
         {
             DataManager.SetInt(DataManager.DataKey.UnlockedChaptersMask, from == 107 ? 4095 : 1, true);
             DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, from, true);
@@ -241,7 +198,7 @@ public class SettingsBackDebugTests
         Assert.True(Ui.Press("SkipLevelButton"));
         Host.RunSeconds(1.5f);
         Assert.Equal(to, LevelManager.Instance.CurrentLevelId);
-        Assert.Equal((State)state, UiManager.CurrentState);
+        Assert.Equal(state, UiManager.CurrentState);
         Assert.Equal(from == 107 ? 0 : 3, GameManager.CrownsAmount);
         if (from == 8) Assert.Equal(1, Levels.ActivePanel.PanelId);
     });
@@ -249,13 +206,13 @@ public class SettingsBackDebugTests
     [Fact]
     public void G19_DebugAdFollowsLevelEndPolicyAndDebugVideoPlays() => Fresh.Run(() =>
     {
-        Seed(() => DataManager.SetInt(DataManager.DataKey.SessionNumber, 1, true));
+        Play.Seed(() => DataManager.SetInt(DataManager.DataKey.SessionNumber, 1, true));
         for (int i = 0; i < 3; i++) Play.Lines("press DebugAdButton");
-        Assert.Equal(0, Count("Adverts: interstitial"));
+        Assert.Equal(0, Play.Count("Adverts: interstitial"));
         Play.Lines("press DebugAdButton");
-        Assert.Equal(1, Count("Adverts: interstitial 'default' shown"));
+        Assert.Equal(1, Play.Count("Adverts: interstitial 'default' shown"));
         Play.Lines("press DebugVideoButton");
         Assert.Contains("== AD Video available: True", Play.Log.ToString());
-        Assert.Equal(1, Count("Adverts: rewarded video 'default' shown"));
+        Assert.Equal(1, Play.Count("Adverts: rewarded video 'default' shown"));
     });
 }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 public class TrackingAdsTests
 {

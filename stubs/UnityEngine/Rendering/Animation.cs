@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (headless, nothing animates on screen): legacy Animation with timed states that
-// play for their length (1 s unless set) and then stop; ParticleSystem that only counts what it emits.
+// play for their length (1 s) and then stop; ParticleSystem that only counts what it emits.
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -10,9 +10,8 @@ namespace UnityEngine
     {
         public string name { get; internal set; }
         public float time { get; set; }
-        public float speed { get; set; } = 1f;
-        public float length { get; set; } = 1f;
-        public float normalizedTime { get => length > 0f ? time / length : 0f; set => time = value * length; }
+        public float speed { get; } = 1f;
+        public float length { get; } = 1f;
         internal bool playing;
     }
 
@@ -78,11 +77,10 @@ namespace UnityEngine
 
         [SerializeField] private Mesh shapeMesh;
         public ShapeModule shape => new ShapeModule(this);
-        public bool isPlaying { get; private set; }
         /// <summary>Particles emitted so far (no simulation: they never die).</summary>
         public int particleCount { get; private set; }
 
-        public void Play() => isPlaying = true;
+        public void Play() { }
         public void Emit(int count) => particleCount += count;
     }
 }

@@ -62,11 +62,9 @@ namespace UnityEngine
 
     public partial class RenderTexture : Texture
     {
-        public int depth { get; set; }
-        public RenderTextureFormat format { get; set; }
         public RenderTexture(int width, int height, int depth, RenderTextureFormat format = RenderTextureFormat.ARGB32)
         {
-            this.width = width; this.height = height; this.depth = depth; this.format = format;
+            this.width = width; this.height = height;
         }
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0, RenderTextureFormat format = RenderTextureFormat.ARGB32)
             => new RenderTexture(width, height, depthBuffer, format);
@@ -77,7 +75,7 @@ namespace UnityEngine
 
     public partial class Sprite : Object
     {
-        public Texture2D texture { get; set; }
+        public Texture2D texture { get; }
     }
 
     public static partial class Graphics

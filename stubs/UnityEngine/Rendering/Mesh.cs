@@ -13,7 +13,6 @@ namespace UnityEngine
         int[] triangles_ = new int[0];
 
         public int vertexCount => vertices_.Length;
-        public Bounds bounds { get; set; }
 
         public Vector3[] vertices
         {
@@ -28,7 +27,7 @@ namespace UnityEngine
         public Vector3[] normals { get => (Vector3[])normals_.Clone(); set => normals_ = Check(value, "normals") ?? normals_; }
         public Vector2[] uv { get => (Vector2[])uv_.Clone(); set => uv_ = Check(value, "uv") ?? uv_; }
         public Color[] colors { get => (Color[])colors_.Clone(); set => colors_ = Check(value, "colors") ?? colors_; }
-        public int[] triangles { get => (int[])triangles_.Clone(); set => SetTriangles(value, 0); }
+        public int[] triangles => (int[])triangles_.Clone();
 
         /// <summary>Per-vertex arrays must be empty (clears the channel) or match the vertex count.</summary>
         T[] Check<T>(T[] a, string what)
@@ -57,17 +56,7 @@ namespace UnityEngine
             vertices_ = new Vector3[0]; normals_ = new Vector3[0]; uv_ = new Vector2[0]; colors_ = new Color[0]; triangles_ = new int[0];
         }
 
-        public void RecalculateBounds()
-        {
-            if (vertices_.Length == 0) { bounds = default(Bounds); return; }
-            Vector3 min = vertices_[0], max = vertices_[0];
-            foreach (var v in vertices_)
-            {
-                min = new Vector3(Math.Min(min.x, v.x), Math.Min(min.y, v.y), Math.Min(min.z, v.z));
-                max = new Vector3(Math.Max(max.x, v.x), Math.Max(max.y, v.y), Math.Max(max.z, v.z));
-            }
-            bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
+        public void RecalculateBounds() { }
 
         /// <summary>Built-in primitive meshes for GameObject.CreatePrimitive: a unit cube (24 vertices) and a
         /// cylinder of radius 0.5 and height 2, both centred on the origin, outward faces wound clockwise.</summary>
@@ -121,7 +110,6 @@ namespace UnityEngine
     {
         [SerializeField] private Mesh m_Mesh;
         public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public Mesh mesh { get => m_Mesh; set => m_Mesh = value; }
     }
 
     public partial class Renderer : Component
@@ -152,9 +140,7 @@ namespace UnityEngine
 
     public sealed partial class SpriteRenderer : Renderer
     {
-        [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Color m_Color = Color.white;
-        public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Color color { get => m_Color; set => m_Color = value; }
     }
 }

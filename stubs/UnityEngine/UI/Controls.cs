@@ -15,8 +15,8 @@ namespace UnityEngine
         [SerializeField] private bool m_Interactable = true;
         [SerializeField] private bool m_BlocksRaycasts = true;
         public float alpha { get => m_Alpha; set => m_Alpha = value < 0f ? 0f : value > 1f ? 1f : value; }
-        public bool interactable { get => m_Interactable; set => m_Interactable = value; }
-        public bool blocksRaycasts { get => m_BlocksRaycasts; set => m_BlocksRaycasts = value; }
+        public bool interactable => m_Interactable;
+        public bool blocksRaycasts => m_BlocksRaycasts;
     }
 }
 
@@ -51,28 +51,24 @@ namespace UnityEngine.UI
     {
         [Serializable] public partial class ButtonClickedEvent : UnityEvent { }
         [SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-        public ButtonClickedEvent onClick { get => m_OnClick; set => m_OnClick = value; }
+        public ButtonClickedEvent onClick => m_OnClick;
     }
 
     public partial class Slider : Selectable
     {
         [Serializable] public partial class SliderEvent : UnityEvent<float> { }
-        [SerializeField] private float m_MinValue;
         [SerializeField] private float m_MaxValue = 1f;
-        [SerializeField] private bool m_WholeNumbers;
         [SerializeField] private float m_Value;
         [SerializeField] private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value); } }
+        public float minValue => 0f;
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value); } }
-        public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value); } }
         public virtual float value { get => m_Value; set => Set(value); }
-        public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
+        public SliderEvent onValueChanged => m_OnValueChanged;
 
         void Set(float input)
         {
-            float v = input < m_MinValue ? m_MinValue : input > m_MaxValue ? m_MaxValue : input;
-            if (m_WholeNumbers) v = (float)Math.Round(v);
+            float v = input < 0f ? 0f : input > m_MaxValue ? m_MaxValue : input;
             if (v == m_Value) return;
             m_Value = v;
             m_OnValueChanged.Invoke(v);

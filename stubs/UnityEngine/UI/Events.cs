@@ -14,7 +14,6 @@ namespace UnityEngine.Events
         [NonSerialized] private List<UnityAction> calls = new List<UnityAction>();
         private List<UnityAction> Calls => calls ??= new List<UnityAction>();
         public void AddListener(UnityAction call) => Calls.Add(call);
-        public void RemoveListener(UnityAction call) => Calls.Remove(call);
         public void RemoveAllListeners() => Calls.Clear();
         public void Invoke() { foreach (var c in Calls.ToArray()) c(); }
     }
@@ -25,8 +24,6 @@ namespace UnityEngine.Events
         [NonSerialized] private List<UnityAction<T0>> calls = new List<UnityAction<T0>>();
         private List<UnityAction<T0>> Calls => calls ??= new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => Calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => Calls.Remove(call);
-        public void RemoveAllListeners() => Calls.Clear();
         public void Invoke(T0 arg0) { foreach (var c in Calls.ToArray()) c(arg0); }
     }
 }
