@@ -12,6 +12,8 @@ public class StartTests
         Assert.True(SceneManager.GetSceneByName("test0").IsValid());
         Assert.Equal("test0", SceneManager.GetActiveScene().name);
         Assert.NotEmpty(Object.FindObjectsOfType<Block>());
+        Assert.True(Core.Data.IsInitialized && Core.Plugins.IsInitialized);
+        Assert.Null(Object.FindObjectOfType<LoadingSplash>());
         Assert.Contains("Tapjoy: active scene 'Loader' -> 'test0'", Play.Log.ToString());
     });
 }
