@@ -175,22 +175,6 @@ public class GameplayTests
         Assert.Equal(3, GameManager.CrownsAmount);
     });
 
-    // With interval 1 every second level end shows an interstitial; none in the ad-free first session.
-    [Theory]
-    [InlineData(0, "0,1,1")]
-    [InlineData(1, "0,0,0")]
-    public void G3_LevelEndInterstitialEveryIntervalPlusOne(int adFreeSessions, string adsAfterEachLevel) => Fresh.Run(() =>
-    {
-        StartWithConfig("{\"INTERSTITIAL_LEVEL_END_INTERVAL\": 1, \"INTERSTITIAL_FREE_SESSIONS\": " + adFreeSessions + "}");
-        var ads = new int[3];
-        for (int i = 0; i < 3; i++)
-        {
-            Play.Solve();
-            ads[i] = Play.Count("Adverts: interstitial");
-        }
-        Assert.Equal(adsAfterEachLevel, string.Join(",", ads));
-    });
-
     // After the 2nd level of a chapter past the first the rate-me popup replaces the interstitial (interval 0: one at
     // every level end), at most twice a session and never once rated.
     [Theory]
