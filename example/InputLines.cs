@@ -13,7 +13,6 @@
 //   slide NAME V          move the slider on object NAME to V
 //   color R G B [A]       pick a colour (0..1) in the colour picker
 //   handles               game: print the screen point of each handle a tap can trigger now
-//   generate              editor: write the level config where the game reads it
 //   quit                  end the run
 using System;
 using System.Globalization;
@@ -97,9 +96,6 @@ public static class InputLines
                     var p = camera.WorldToScreenPoint(h.transform.position);
                     Console.WriteLine(FormattableString.Invariant($"handle {p.x:0} {p.y:0}"));
                 }
-                break;
-            case "generate":
-                Console.WriteLine("[example] level config written to " + EditorScene.Generate());
                 break;
             case "quit":
                 return false;

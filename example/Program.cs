@@ -15,7 +15,7 @@ public static class Program
 public static class Runner
 {
     /// <summary>Registers the scenes, starts the game (or the editor), then feeds the input lines; the end of input ends
-    /// the run with the save written. Returns the exit code.</summary>
+    /// the run with the save (or the editor's level config) written. Returns the exit code.</summary>
     public static int Run(string[] args, TextReader input)
     {
         bool editor = args.Length > 0 && args[0] == "editor";
@@ -43,7 +43,8 @@ public static class Runner
                 Debug.LogException(e);
             }
         }
-        if (!editor) Core.Data.SaveAll();
+        if (editor) Console.WriteLine("[example] level config written to " + EditorScene.Generate());
+        else Core.Data.SaveAll();
         return 0;
     }
 

@@ -372,7 +372,7 @@ public class LevelEditorManager : MonoBehaviour
         var col1 = EditorBlockMaterial.color;
         var col2 = EditorBlockMaterial.GetColor("_ShadowColor");
         var levelName = saveIdField.text;
-        var level = new Level(blocks, col1, col2, bgParams) {name = levelName};
+        var level = new Level(blocks, col1, col2, bgParams) {name = levelName, paths = FindSolutionPaths(blocks)};
         
         if (levelConfig.levels == null)
         {
@@ -439,7 +439,7 @@ public class LevelEditorManager : MonoBehaviour
         var blocks = currentBlocks.Select(block => block.GetSerializableBlock()).ToList();
         var col1 = EditorBlockMaterial.color;
         var col2 = EditorBlockMaterial.GetColor("_ShadowColor");
-        var level = new Level(blocks, col1, col2, bgParams) {name = levelName};
+        var level = new Level(blocks, col1, col2, bgParams) {name = levelName, paths = FindSolutionPaths(blocks)};
         // Remove then insert at the same index, so the replaced level keeps its place in the list.
         levelConfig.levels.RemoveAt(idx);
         levelConfig.levels.Insert(idx, level);
@@ -998,6 +998,30 @@ public class LevelEditorManager : MonoBehaviour
         }
         
         return  Pathfinder.IsPathValid(false);
+    }
+
+    /// <summary>
+    /// The path the pathfinder finds in the saved blocks' solved pose, every block on its pivot as the
+    /// game builds it, with the checkpoints sorted by id as the game sorts them. The game's hint and
+    /// level thumbnails draw these points.
+    /// </summary>
+    private List<Level.Path> FindSolutionPaths(List<SerializableBlock> blocks)
+    {
+        Pathfinder.ClearCells();
+        CurrentLevelCheckpoints.Clear();
+        foreach (var block in blocks)
+        {
+            CurrentLevelCheckpoints.AddRange(block.checkpoints.Select(c => new Checkpoint {position = block.pivot, normal = c.normal, id = c.id}));
+            foreach (var cell in block.cells)
+            {
+                Pathfinder.MarkCell(block.pivot + cell, null);
+            }
+        }
+        CurrentLevelCheckpoints.Sort((x, y) => x.id.CompareTo(y.id));
+        OnPathfinderUpdateRequested?.Invoke();
+
+        Pathfinder.IsPathValid(false);
+        return Pathfinder.Instance.Paths.Select(path => new Level.Path {points = path.Select(x => x.position).ToList()}).ToList();
     }
 
     /// <summary>

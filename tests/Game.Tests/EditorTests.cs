@@ -80,6 +80,14 @@ public class EditorTests
         var c = At(1, 2, 0);
         Assert.True(c.IsCheckpoint);
         Assert.Equal("1@0,1,0", Marks(c));
+
+        // The same translation direction again cycles its handles from Both to A, to B, then to no axis.
+        var handles = Enumerable.Range(0, 3).Select(_ =>
+        {
+            Play.Lines("press BackButton");
+            return string.Join("", b.GetComponentsInChildren<EditableAxis>().Select(a => a.HandleVisibility));
+        }).ToList();
+        Assert.Equal(new[] { "HandleA", "HandleB", "" }, handles);
     });
 
     /// <summary>Runs each step's lines, then its refused line: the error is logged and the layout stays as it was.</summary>
@@ -230,10 +238,11 @@ public class EditorTests
                 Play.Editor();
                 var levels = Editor.levelConfig.levels;
                 var (first, count) = (levels[0].name, levels.Count);
+                var seventh = levels[6].name;
                 BuildBridge();
                 Play.Lines("press StageButton", Click(3, 2.5f, -2), Click(3, 2.5f, -2),
-                    "type SaveIdField E5 level", "type PlaceAfterField " + first, "press SaveButton");
-                Assert.Equal((count + 1, "E5 level"), (levels.Count, levels[1].name));
+                    "type SaveIdField E5 level", "type PlaceAfterField " + seventh, "press SaveButton");
+                Assert.Equal((count + 1, "E5 level"), (levels.Count, levels[7].name));
                 Assert.Single(Object.FindObjectsOfType<EditableBlock>());
 
                 Play.Lines("press LoadButton");
@@ -241,16 +250,31 @@ public class EditorTests
                 Assert.Equal(3, Object.FindObjectsOfType<EditableBlock>().Length);
                 Assert.Single(Object.FindObjectsOfType<EditableBlock>(), b => Math.Abs(b.transform.eulerAngles.y - 180f) < 0.01f);
 
-                Play.Lines("type SaveIdField " + first, "press ReplaceButton", "generate");
+                Play.Lines("type SaveIdField " + first, "press ReplaceButton");
                 Assert.Equal((count + 1, first, 3), (levels.Count, levels[0].name, levels[0].blocks.Count));
+                EditorScene.Generate(); // the example's end of the editor session
             });
             Fresh.Run(() =>
             {
                 Play.Game();
                 Assert.Equal(0, LevelManager.Instance.CurrentLevelId);
-                Assert.Equal("E5 level", Core.Config.GetDeserializedContainer<LevelConfigNode>("levelConfig").levels[1].name);
+                Assert.Equal("E5 level", Core.Config.GetDeserializedContainer<LevelConfigNode>("levelConfig").levels[7].name);
                 Assert.Equal(3, Object.FindObjectsOfType<Block>().Length);
                 Assert.Single(Object.FindObjectsOfType<Block>(), b => Math.Abs(b.transform.localEulerAngles.y - 180f) < 0.01f);
+
+                // The saved path is the one the game finds once solved: the hint draws it, the level-select tile shows it.
+                DataManager.SetInt(DataManager.DataKey.TutorialsPassed, 327);
+                Play.Load(7);
+                var paths = LevelManager.Instance.CurrentLevel.paths.Select(p => string.Join(" ", p.points)).ToList();
+                GameManager.Instance.AddHintPowerups(1);
+                Play.Lines("press HintButton");
+                Assert.True(Object.FindObjectOfType<HintRenderer>().GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
+                Pathfinder.IsPathValid(false);
+                Assert.NotEqual(paths, Pathfinder.Instance.Paths.Select(p => string.Join(" ", p.Select(c => c.position))).ToList());
+                Play.Solve();
+                Assert.Equal(paths, Pathfinder.Instance.Paths.Select(p => string.Join(" ", p.Select(c => c.position))).ToList());
+                Play.Lines("wait 3", "press MenuButton");
+                Assert.True(GameObject.Find("PathRenderer").GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
             });
         }
         finally
