@@ -72,7 +72,10 @@ public class FinalLevelTests
         Assert.True(GameManager.InputLocked);
         Assert.Null(lm.GetBackground().transform.parent); // detached for the climb
 
-        // The cutscene draws the path, fades to white (GameEndEffect), loads level 1 and fades back.
+        // The cutscene draws the path, the camera rises with its last segment up the column, fades to white
+        // (GameEndEffect), loads level 1 and fades back.
+        var camera = GameManager.Instance.MainCamera.transform;
+        Assert.True(Host.RunUntil(() => camera.position.y > 399.9f, 60f), $"camera at {camera.position}");
         Assert.True(Host.RunUntil(() => lm.CurrentLevelId == 0, 90f));
         Assert.True(overlay.activeSelf);
         Assert.Equal(1f, lm.gameEndEffect.GetComponent<RawImage>().color.a);
