@@ -266,13 +266,14 @@ public class EditorTests
                 DataManager.SetInt(DataManager.DataKey.TutorialsPassed, 327);
                 Play.Load(7);
                 var paths = LevelManager.Instance.CurrentLevel.paths.Select(p => string.Join(" ", p.points)).ToList();
+                System.Collections.Generic.List<string> Found() => Pathfinder.Instance.Paths.Select(p => string.Join(" ", p.Select(c => c.position))).ToList();
                 GameManager.Instance.AddHintPowerups(1);
                 Play.Lines("press HintButton");
                 Assert.True(Object.FindObjectOfType<HintRenderer>().GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
                 Pathfinder.IsPathValid(false);
-                Assert.NotEqual(paths, Pathfinder.Instance.Paths.Select(p => string.Join(" ", p.Select(c => c.position))).ToList());
+                Assert.NotEqual(paths, Found());
                 Play.Solve();
-                Assert.Equal(paths, Pathfinder.Instance.Paths.Select(p => string.Join(" ", p.Select(c => c.position))).ToList());
+                Assert.Equal(paths, Found());
                 Play.Lines("wait 3", "press MenuButton");
                 Assert.True(GameObject.Find("PathRenderer").GetComponent<MeshFilter>().sharedMesh.vertexCount > 0);
             });
