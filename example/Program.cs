@@ -48,14 +48,18 @@ public static class Runner
         return 0;
     }
 
-    /// <summary>Loads the Loader scene and runs frames until the gameplay level has finished loading (at most 60 s).</summary>
+    /// <summary>Loads the Loader scene and runs frames until the gameplay level has finished loading, or the game shows level select
+    /// after the splash (at most 60 s).</summary>
     public static bool StartGame()
     {
         SceneManager.LoadScene(GameScenes.Loader);
         LevelManager manager = null;
-        bool loaded = false;
+        bool loaded = false, levelSelect = false;
         Host.RunUntil(() =>
         {
+            levelSelect = Object.FindObjectOfType<UiManager>() != null && UiManager.CurrentState == UiManager.UiState.LevelSelect
+                && Object.FindObjectOfType<LoadingSplash>() == null;
+            if (levelSelect) return true;
             if (manager == null)
             {
                 manager = Object.FindObjectOfType<LevelManager>();
@@ -64,6 +68,11 @@ public static class Runner
             }
             return loaded;
         }, 60f);
+        if (levelSelect)
+        {
+            Console.WriteLine($"[example] level select shows chapter {UiManager.Instance.levelsPanel.ActivePanel.PanelId + 1}");
+            return true;
+        }
         if (!loaded)
         {
             Console.WriteLine("[example] the start did not reach a loaded level");

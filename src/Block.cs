@@ -47,7 +47,7 @@ public class Block : MonoBehaviour {
         var blockObj = new GameObject("Block");
         blockObj.transform.parent = LevelManager.BlockParent.transform;
         blockObj.transform.ResetTransform();
-        blockObj.transform.localPosition = serializableBlock.pivot;
+        blockObj.transform.position = serializableBlock.pivot;
 
         var block = blockObj.AddComponent<Block>();
         block.pivot = serializableBlock.pivot;
@@ -112,7 +112,7 @@ public class Block : MonoBehaviour {
         // Handles are made in the unrotated pose, since rotation handles are oriented in world
         // space when created.
         blockObj.transform.localRotation = serializableBlock.startRotation;
-        blockObj.transform.localPosition += serializableBlock.startPositionOffset;
+        blockObj.transform.position += serializableBlock.startPositionOffset;
         return block;
     }
 

@@ -605,15 +605,14 @@ public class EditableBlock : MonoBehaviour {
     }
 
     /// <summary>
-    /// The start point is stored as checkpoint id 0, then the flags are swapped so the block counts
-    /// as a start point, not a checkpoint. The flags change even when SetCheckpoint rejects the
-    /// request.
+    /// The start point is stored as checkpoint id 0, and the block is flagged as the start point
+    /// only when SetCheckpoint accepts the request.
     /// </summary>
-    public void SetStartPoint(IntVec3 direction)
+    public bool SetStartPoint(IntVec3 direction)
     {
-        SetCheckpoint(direction, 0);
-        IsCheckpoint = false;
+        if (!SetCheckpoint(direction, 0)) return false;
         IsStartPoint = true;
+        return true;
     }
 
     /// <summary>
@@ -625,22 +624,22 @@ public class EditableBlock : MonoBehaviour {
         pivot += delta;
     }
 
-    public void SetCheckpoint(IntVec3 direction, int id) {
+    public bool SetCheckpoint(IntVec3 direction, int id) {
         if (cells.Count != 1) {
             Debug.LogError("Only single-cell blocks can be set as checkpoints!");
-            return;
+            return false;
         } else if (direction != IntVec3.right && direction != IntVec3.up && direction != IntVec3.back) {
             Debug.LogError("Checkpoint can only be placed on one of visible planes!");
-            return;
+            return false;
         }
         var direct = pivot + direction;
         if(LevelEditorManager.CellCollidesWithAnyBlock(direct)) {
             Debug.LogError("This cell is already occupied!");
-            return;
+            return false;
         }
         Checkpoints.Add(new Checkpoint { position = pivot, normal = direction, id = id });
         RebuildCheckpoints();
-        IsCheckpoint = true;
+        return true;
     }
 
     public bool RemoveCheckpoint(IntVec3 direction) {
@@ -672,6 +671,7 @@ public class EditableBlock : MonoBehaviour {
     /// use that name.
     /// </summary>
     private void RebuildCheckpoints() {
+        IsCheckpoint = Checkpoints.Exists(x => x.id != 0);
         for (int child = transform.childCount - 1; child >= 0; child--) {
             GameObject go = transform.GetChild(child).gameObject;
             if (go.name == "Checkpoint") {

@@ -223,6 +223,7 @@ public class GameManager : MonoBehaviour
 		Application.targetFrameRate = 60;
 
 		ScaleCamera();
+		RecalculatePixelToWorldRatio();
 
 		onMoveStartedHandler = HandleOnMoveStarted;
 		onMoveCompletedHandler = HandleOnMoveCompleted;

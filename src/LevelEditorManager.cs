@@ -579,7 +579,7 @@ public class LevelEditorManager : MonoBehaviour
             return;
         }
 
-        selectedBlock.SetCheckpoint(direction, id);
+        if (!selectedBlock.SetCheckpoint(direction, id)) FreeCheckpointId(id);
     }
 
     [UsedImplicitly]
@@ -604,10 +604,11 @@ public class LevelEditorManager : MonoBehaviour
         }
 
         // Clears the old start face and any checkpoint on the target face before placing the start
-        // point there.
+        // point there. A refused face puts the start point back on its old one.
+        var oldDirection = selectedBlock.Checkpoints.First(x => x.id == 0).normal;
         selectedBlock.RemoveCheckpoint(0);
         selectedBlock.RemoveCheckpoint(direction);
-        selectedBlock.SetStartPoint(direction);   
+        if (!selectedBlock.SetStartPoint(direction)) selectedBlock.SetStartPoint(oldDirection);
     }
 
     public static void FreeCheckpointId(int id)

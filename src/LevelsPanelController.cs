@@ -196,6 +196,7 @@ public class LevelsPanelController : MonoBehaviour, IShowable
 
         settingsButton.Show();
         gdprButton.SetActive(ConsentManager.Instance.IsUE());
+        UpdateButtonColor(muteButtonImage, !GameManager.IsGameMuted);
 
         // -1 means no chapter was requested, so the chapter of the current level is shown.
         if (panelToShow == -1)

@@ -57,6 +57,7 @@ public class UiHandler : MonoBehaviour
 	// Event handlers/listeners
 	private System.Action onMoveStartedHandler;
 	private void Start() { Initialize(); }
+	private void OnEnable() { UpdateMuteButton(); }
 	private void Initialize()
 	{
 		// Makes sure OnMoveStarted is subscribed only once.

@@ -117,9 +117,16 @@ public class EditorTests
             (new[] { "press BlockModeButton", "press RightButton" }, "press LeftButton", "This spot is already occupied by another cell!"),
             (none, "press ArrowTweakButton", "No axes present on this block."),
             (new[] { "press StartPointModeButton" }, "press UpButton", "There can only be one start point!"),
-            (new[] { "press CellModeButton", "press RightButton", "press CheckpointModeButton" }, "press UpButton", "Only single-cell blocks can be set as checkpoints!"),
+            (new[] { Click(0, 0, -0.5f) }, "press RightButton", "This cell is already occupied!"),
+            (new[] { Click(1, 0.5f, 0), "press CellModeButton", "press RightButton", "press CheckpointModeButton" }, "press UpButton", "Only single-cell blocks can be set as checkpoints!"),
             (new[] { "press RemoveCellButton", "press RemoveCellButton" }, "press UpButton", "No cell selected!"));
         Assert.Single(Object.FindObjectsOfType<EditableBlock>());
+
+        // The refused checkpoint left its id free; a block whose only checkpoint is toggled off is a plain block again.
+        Play.Lines(Click(0, 0, -0.5f), "press BlockModeButton", "press RightButton", "press CheckpointModeButton", "press UpButton");
+        Assert.Equal("1@0,1,0", Marks(At(1, 0, 0)));
+        Play.Lines("press UpButton", "press CellModeButton", "press RightButton");
+        Assert.Equal("1,0,0 2,0,0", Cells(At(1, 0, 0)));
     });
 
     [Fact]

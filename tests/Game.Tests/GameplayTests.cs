@@ -41,6 +41,11 @@ public class GameplayTests
         var partialPath = Object.FindObjectOfType<PartialPath>().GetComponent<MeshRenderer>();
         Assert.False(partialPath.enabled);
 
+        // A touch that ends on the handle after moving from empty space is a drag, not a tap.
+        var p = ScreenPoint(handle.transform.position);
+        Play.Lines(FormattableString.Invariant($"drag 100 300 {p.x:0} {p.y:0} 0.5"));
+        Assert.Equal(0, GameManager.Instance.MovesDone);
+
         FakeInput.Tap(ScreenPoint(handle.transform.position));
         Host.RunFrames(4);
         Assert.True(handle.axis.IsMoving);
@@ -237,6 +242,14 @@ public class GameplayTests
         Assert.Equal(1, Host.Get<int>(UiManager.Instance.levelsPanel, "currentPanelId"));
         Assert.Equal(8, LevelManager.Instance.CurrentLevelId);
         Assert.Equal(8, DataManager.GetInt(DataManager.DataKey.LastPlayedLevel));
+
+        // Solving level 9 opens it too, with no blocks left; a tile's level is then made while the gameplay view slides
+        // back, and still lands on its places.
+        Play.Lines("press MenuButton");
+        Play.Solve();
+        Play.Lines("wait 3", "press LeftArrowButton", "press TileButton 1", "wait 3");
+        Assert.Equal(LevelManager.Instance.CurrentLevel.blocks.Select(b => (Vector3) (b.pivot + b.startPositionOffset)),
+            LevelManager.Instance.GetBlocks().Select(b => b.transform.position));
     });
 
     [Fact]

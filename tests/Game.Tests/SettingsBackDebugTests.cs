@@ -35,10 +35,14 @@ public class SettingsBackDebugTests
             Assert.Equal(0.5f, Alpha("GameplayPanel/NavMenu/MuteButton/Icon"));
             Assert.Contains("\"CoreAudioMuted\": true", Saved);
 
-            Play.Lines("press NavMenuButton", "press MenuButton", "press SettingsButton", "press SettingsMuteButton");
+            // Each mute icon shows the current state when its panel is shown.
+            Play.Lines("press NavMenuButton", "press MenuButton", "press SettingsButton");
+            Assert.Equal(0.5f, Alpha("LevelsPanel/SettingsPanel/SettingsMuteButton"));
+            Play.Lines("press SettingsMuteButton", "press MenuButton");
             Assert.False(GameManager.IsGameMuted);
+            Assert.Equal(1f, Alpha("GameplayPanel/NavMenu/MuteButton/Icon"));
             Assert.Contains("\"CoreAudioMuted\": false", Saved);
-            Play.Lines("press SettingsMuteButton");
+            Play.Lines("press MenuButton", "press SettingsButton", "press SettingsMuteButton");
             Assert.True(GameManager.IsGameMuted);
             Assert.Equal(0.5f, Alpha("LevelsPanel/SettingsPanel/SettingsMuteButton"));
             Assert.Contains("\"CoreAudioMuted\": true", Saved);

@@ -16,4 +16,14 @@ public class StartTests
         Assert.Null(Object.FindObjectOfType<LoadingSplash>());
         Assert.Contains("Tapjoy: active scene 'Loader' -> 'test0'", Play.Log.ToString());
     });
+
+    [Fact]
+    public void G1_StartOnALevelOfALockedChapterShowsLevelSelectThere() => Fresh.Run(() =>
+    {
+        Play.Seed(() => DataManager.SetInt(DataManager.DataKey.LastPlayedLevel, 20, true));
+        Assert.Equal(UiManager.UiState.LevelSelect, UiManager.CurrentState);
+        Assert.Equal(2, UiManager.Instance.levelsPanel.ActivePanel.PanelId);
+        Play.Lines("press LeftArrowButton", "press LeftArrowButton", "press TileButton 1");
+        Assert.Equal(0, LevelManager.Instance.CurrentLevelId);
+    });
 }
