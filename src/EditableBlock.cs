@@ -608,11 +608,10 @@ public class EditableBlock : MonoBehaviour {
     /// The start point is stored as checkpoint id 0, and the block is flagged as the start point
     /// only when SetCheckpoint accepts the request.
     /// </summary>
-    public bool SetStartPoint(IntVec3 direction)
+    public void SetStartPoint(IntVec3 direction)
     {
-        if (!SetCheckpoint(direction, 0)) return false;
+        if (!SetCheckpoint(direction, 0)) return;
         IsStartPoint = true;
-        return true;
     }
 
     /// <summary>

@@ -603,12 +603,19 @@ public class LevelEditorManager : MonoBehaviour
             return;
         }
 
+        // An occupied target cell is refused before anything is cleared, so the start point and
+        // any checkpoint on that face stay as they are.
+        if (CellCollidesWithAnyBlock(selectedBlock.Pivot + direction))
+        {
+            Debug.LogError("This cell is already occupied!");
+            return;
+        }
+
         // Clears the old start face and any checkpoint on the target face before placing the start
-        // point there. A refused face puts the start point back on its old one.
-        var oldDirection = selectedBlock.Checkpoints.First(x => x.id == 0).normal;
+        // point there.
         selectedBlock.RemoveCheckpoint(0);
         selectedBlock.RemoveCheckpoint(direction);
-        if (!selectedBlock.SetStartPoint(direction)) selectedBlock.SetStartPoint(oldDirection);
+        selectedBlock.SetStartPoint(direction);   
     }
 
     public static void FreeCheckpointId(int id)

@@ -127,6 +127,12 @@ public class EditorTests
         Assert.Equal("1@0,1,0", Marks(At(1, 0, 0)));
         Play.Lines("press UpButton", "press CellModeButton", "press RightButton");
         Assert.Equal("1,0,0 2,0,0", Cells(At(1, 0, 0)));
+
+        // With its old face built over too, a start-point move toward an occupied cell keeps the start point, and the next arrow moves it.
+        Refused((new[] { "press BlockModeButton", Click(1, 0.5f, 0), "press UpButton", "press BlockModeButton", "press LeftButton",
+            Click(0, 0, -0.5f), "press StartPointModeButton" }, "press RightButton", "This cell is already occupied!"));
+        Play.Lines("press BackButton");
+        Assert.Equal("0@0,0,-1", Marks(At(0, 0, 0)));
     });
 
     [Fact]
