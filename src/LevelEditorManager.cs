@@ -603,9 +603,10 @@ public class LevelEditorManager : MonoBehaviour
             return;
         }
 
-        // An occupied target cell is refused before anything is cleared, so the start point and
-        // any checkpoint on that face stay as they are.
-        if (CellCollidesWithAnyBlock(selectedBlock.Pivot + direction))
+        // A target cell taken by another block is refused before anything is cleared, so the start
+        // point and any checkpoint on that face stay as they are; the block's own marker there is
+        // cleared below.
+        if (currentBlocks.Any(block => block != selectedBlock && block.CollidesWith(selectedBlock.Pivot + direction)))
         {
             Debug.LogError("This cell is already occupied!");
             return;

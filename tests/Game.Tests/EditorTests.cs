@@ -62,8 +62,10 @@ public class EditorTests
     public void E2_ClickedCellAndArrowButtonsBuildByMode() => Fresh.Run(() =>
     {
         Play.Editor();
+        // The start point moves onto its block's checkpoint face, clearing the checkpoint and freeing id 1; later its own face's arrow changes nothing.
         // Removing (2,1,0) hands the selection to the cell it touches, (2,0,0), so the next cell goes to (3,0,0).
-        Play.Lines("press RightButton", "press RightButton", "press UpButton", "press RemoveCellButton", "press RightButton",
+        Play.Lines("press CheckpointModeButton", "press BackButton", "press StartPointModeButton", "press BackButton", "press BlockModeButton",
+            "press RightButton", "press RightButton", "press UpButton", "press RemoveCellButton", "press RightButton",
             Click(1, 0.5f, 0), "press UpButton", "press BlockModeButton", "press UpButton", "press CheckpointModeButton", "press UpButton",
             "press StartPointModeButton", Click(0, 0, -0.5f), "press BackButton", Click(3, 0.5f, 0), "press RotationAxisModeButton", "press UpButton",
             "press TranslationAxisModeButton", "type DistanceField 2", "press BackButton", "press ArrowTweakButton", "press RemovableButton");
