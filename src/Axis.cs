@@ -305,7 +305,7 @@ public class Axis
                 {
                     targetPosition = parent.transform.position - DirectionVector * translationDistance;
 
-                    LeanTween.moveLocal(parent.gameObject, targetPosition, 0.5f)
+                    LeanTween.move(parent.gameObject, targetPosition, 0.5f)
                              .setEase(GameManager.Instance.translationCurve)
                              .setOnComplete(() =>
                              {
@@ -317,7 +317,7 @@ public class Axis
                 {
                     targetPosition = parent.transform.position + DirectionVector * translationDistance;
 
-                    LeanTween.moveLocal(parent.gameObject, targetPosition, 0.5f)
+                    LeanTween.move(parent.gameObject, targetPosition, 0.5f)
                              .setEase(GameManager.Instance.translationCurve)
                              .setOnComplete(() =>
                              {
@@ -345,7 +345,7 @@ public class Axis
             case MovementTypes.Rotation:
                 // Instant moves skip the tween and OnMoveStarted/OnMoveCompleted, so IsMoving
                 // never changes and the arrows are flipped here by hand.
-                parent.transform.Rotate(DirectionVector, 90f, Space.World);
+                parent.transform.Rotate(DirectionVector, 90f, Space.Self);
                 break;
             case MovementTypes.Translation:
                 if (isMoved)
@@ -380,7 +380,7 @@ public class Axis
             case MovementTypes.Rotation:
                 // Undo for a rotation turns the other way; for translation the isMoved sign
                 // already picks the return direction.
-                parent.transform.Rotate(DirectionVector, -90f, Space.World);
+                parent.transform.Rotate(DirectionVector, -90f, Space.Self);
                 break;
             case MovementTypes.Translation:
                 if (isMoved)

@@ -133,7 +133,7 @@ public class Background : MonoBehaviour
         var blockRenderers = blocksBackground.GetComponentsInChildren<Renderer>();
         for (int i = 0; i < blockRenderers.Length; i++)
         {
-            blockRenderers[i].sharedMaterial = StaticMaterial;
+            blockRenderers[i].sharedMaterial = AnimatedMaterial;
         }
 
         notSet = true;

@@ -361,7 +361,7 @@ public class GameManager : MonoBehaviour
 
 		Core.Store.ConsumeItem(BrickItemKey, 1);
 
-		Core.Audio.Play(HintItemKey);
+		Core.Audio.Play(BrickItemKey);
 		LevelManager.Instance.DestroyRemovableBlocks();
 
 		IsBlockDestroyUsable = false;
@@ -769,11 +769,10 @@ public class GameManager : MonoBehaviour
 						// Release velocity is scaled up to at least the last Moved-phase speed.
 						// This way a slow final frame does not kill the fling.
 						Vector2 velVec = touch.deltaPosition / touch.deltaTime * pixelToWorld;
-						// If the final delta is zero, velVec.magnitude is 0 and the factor becomes
-						// infinite or NaN.
+						// If the final delta is zero, the last Moved-phase velocity is kept as it is.
 						float factor = previousVelocityVector.magnitude / velVec.magnitude;
 
-						touchInertiaVector = velVec * Mathf.Max(1f,factor);
+						touchInertiaVector = velVec.sqrMagnitude > 0f ? velVec * Mathf.Max(1f,factor) : previousVelocityVector;
 					}
 					break;
 			}

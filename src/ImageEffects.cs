@@ -57,6 +57,8 @@ public class ImageEffects : MonoBehaviour
 
         this.effectCamera.backgroundColor = bgColor;
         this.effectCamera.targetTexture = null;
+        RenderTexture.ReleaseTemporary(scaledA);
+        RenderTexture.ReleaseTemporary(scaledB);
 
         throw new NotImplementedException("This method is obsolete and needs to be changed.");
     }
@@ -88,8 +90,8 @@ public class ImageEffects : MonoBehaviour
         imageB.DiscardContents();
         imageA.DiscardContents();
 
-        imageB.Release();
-        imageA.Release();
+        RenderTexture.ReleaseTemporary(imageB);
+        RenderTexture.ReleaseTemporary(imageA);
 
         // The same darkImage is returned on every call and overwritten by the next one; callers
         // must not release it.

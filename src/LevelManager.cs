@@ -351,7 +351,7 @@ public class LevelManager : MonoBehaviour
         GameManager.Instance.OnLevelCompleted += onLevelCompletedHandler;
 
         // Indexes the unfiltered config list, and only sets currentLevel to a non-null value
-        // before the first load.
+        // before the first load; LoadLevelCoroutine tells the first load by currentLevelId.
         currentLevel = levelConfig.levels[0];
 
         Core.Audio.Play("bgMusic");
@@ -535,10 +535,10 @@ public class LevelManager : MonoBehaviour
 
     IEnumerator LoadLevelCoroutine(int levelId)
     {
-        // currentLevel is checked before it is overwritten. A null value means nothing has been
+        // currentLevelId is checked before it is overwritten. Its initial -2 means nothing has been
         // shown yet, so the background is set instantly and a one-second pause follows the first
         // load.
-        bool firstLoad = (currentLevel == null);
+        bool firstLoad = (currentLevelId == -2);
         currentLevel = validLevels[levelId];
         currentLevelId = levelId;
 

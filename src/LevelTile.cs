@@ -97,7 +97,9 @@ public class LevelTile : MonoBehaviour
             return;
         }
 
-        // Resetting every element first means the branches below only switch on what they need.
+        // Resetting every element first means the branches below only switch on what they need; a
+        // tile hidden for an earlier id past the count is shown again.
+        gameObject.SetActive(true);
         SetToLockedState(levelId);
 
         if (!isUnlocked)

@@ -146,6 +146,8 @@ public class LevelsGridController : MonoBehaviour, IShowable
 
     public void Freeze()
     {
+        // A cancelled FinishHide never completes, so its flag is cleared here.
+        finalizingMovement = false;
         LeanTween.cancel(RectTransform);
     }
 

@@ -328,12 +328,13 @@ public class LevelsPanelController : MonoBehaviour, IShowable
     [UsedImplicitly]
     public void UnlockPanelClicked()
     {
-        // Without enough crowns the tap does nothing; the chapter is unlocked and two brick and
-        // one hint power-ups granted right away, before any animation.
+        // Without enough crowns, or on a chapter already unlocked (a repeated tap during the
+        // animation), the tap does nothing; the chapter is unlocked and two brick and one hint
+        // power-ups granted right away, before any animation.
         int crownsCost = LevelManager.Instance.CrownsRequiredForChapter(ActivePanel.PanelId);
         int availableCrowns = GameManager.CrownsAmount;
 
-        if(availableCrowns < crownsCost)
+        if(availableCrowns < crownsCost || LevelManager.IsChapterUnlocked(ActivePanel.PanelId))
             return;
 
         LevelManager.UnlockChapter(ActivePanel.PanelId);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
 
@@ -73,9 +74,10 @@ public class MeshBuilder
 		{
 			verticesList.Add(v[i] + offset);
 		}
-		normalsList.AddRange(mesh.normals);
-		uvsList.AddRange(mesh.uv);
-		colorsList.AddRange(mesh.colors);
+		// A channel the mesh lacks gets defaults, so the lists stay aligned with the vertices.
+		normalsList.AddRange(mesh.normals.Length > 0 ? mesh.normals : new Vector3[v.Length]);
+		uvsList.AddRange(mesh.uv.Length > 0 ? mesh.uv : new Vector2[v.Length]);
+		colorsList.AddRange(mesh.colors.Length > 0 ? mesh.colors : Enumerable.Repeat(Color.white, v.Length));
 
 		var t = mesh.triangles;
 		for (int i = 0; i < t.Length; i++)

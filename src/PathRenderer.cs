@@ -228,23 +228,28 @@ public class PathRenderer : MonoBehaviour {
 				RenderTextureFormat.R8
 			);
 
+		// The sharp render goes to a texture of its own, so the add pass below never samples the
+		// texture it writes.
+		RenderTexture sharpRt = RenderTexture.GetTemporary(renderTexture.width, renderTexture.height, 0);
+
 		renderCamera.gameObject.SetActive(true);
-		renderCamera.targetTexture = renderTexture;
+		renderCamera.targetTexture = sharpRt;
 		renderCamera.Render();
 		renderCamera.gameObject.SetActive(false);
 
-		Graphics.Blit(renderTexture, blurSourceRt);
+		Graphics.Blit(sharpRt, blurSourceRt);
 		Graphics.Blit(blurSourceRt, blurTargetRt, blurMaterial);
 		blurSourceRt.DiscardContents();
 
-		// The sharp render is added back on top of the blurred copy, written into the same
+		// The sharp render is added back on top of the blurred copy, written into the target
 		// texture.
-		addMaterial.SetTexture("_AddTex", renderTexture);
+		addMaterial.SetTexture("_AddTex", sharpRt);
 		Graphics.Blit(blurTargetRt, renderTexture, addMaterial);
 		blurTargetRt.DiscardContents();
 
 		RenderTexture.ReleaseTemporary(blurSourceRt);
 		RenderTexture.ReleaseTemporary(blurTargetRt);
+		RenderTexture.ReleaseTemporary(sharpRt);
 
 		gameObject.layer = pathLayerBackup;
 		renderCamera.gameObject.SetActive(false);

@@ -615,7 +615,7 @@ public class Pathfinder
  
                     retVal |= stepsRet;
                 }
-                else if (branch > 1)
+                else if (branch > 0)
                 {
                     CustomPools.ListPool<PathBreadcrumb>.Release(path);
                 }

@@ -73,13 +73,12 @@ public class PayWallController : MonoBehaviour
     }
     
     /// <summary>
-    /// The timer only moves while shakeLock is false; it starts true and is never set here. When
-    /// running, each 1.7 s cycle waits 1 s and shakes for 0.7 s, peaking at 10 degrees times the
-    /// curve.
+    /// The timer only moves while shakeLock is true, as it starts. Each 1.7 s cycle waits 1 s and
+    /// shakes for 0.7 s, peaking at 10 degrees times the curve.
     /// </summary>
     private void Update()
     {
-        if (!shakeLock)
+        if (shakeLock)
         {
             timePassed += Time.deltaTime;
         }

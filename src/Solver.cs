@@ -56,7 +56,7 @@ public static class Solver {
 		}
 		int count = 0;
 		// Trial rotations are applied to the live transform to read cell positions, so the
-		// original is restored once a match is found.
+		// original is restored once a match is found or the search gives up.
 		Quaternion rotationBackup = block.transform.localRotation;
 		// Caps the number of expanded nodes at 2187; reaching the cap throws.
 		while (queue.Count > 0 && count < 2187) { // 3^7
@@ -79,6 +79,7 @@ public static class Solver {
 				queue.Enqueue(newNode);
 			}
 		}
+		block.transform.localRotation = rotationBackup;
 		throw new Exception("Solution for block not found in 7 steps (probably doesn't exist).");
 	}
 

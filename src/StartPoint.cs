@@ -70,8 +70,8 @@ public class StartPoint : MonoBehaviour {
 
 		bilboardRotation = GameManager.Instance.MainCamera.transform.rotation;
 		basePosition = transform.localPosition;
-		// The resting shadow scale equals CycleTime on every axis.
-		baseShadowScale = Vector3.one * CycleTime;
+		// The shadow's resting scale, which it returns to on landing.
+		baseShadowScale = shadow.transform.localScale;
 	}
 
 	void OnDestroy() {

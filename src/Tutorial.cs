@@ -140,7 +140,8 @@ public class Tutorial : MonoBehaviour {
     }
 
     // This subscription is removed in TutorialCompleted; TryShowTutorial adds it again on every
-    // tutorial level load.
+    // tutorial level load, after removing one left by an unfinished earlier load.
+    GameManager.Instance.OnMoveCompleted -= onMoveCompletedHandler;
     GameManager.Instance.OnMoveCompleted += onMoveCompletedHandler;
     
     // show tutorial for current level.

@@ -223,17 +223,18 @@ public class UiElement : MonoBehaviour
             currentProgress = 0f;
             IsTransitioning = false;
 
-            // Cleared after invoking; a callback that starts a new transition from here has its
-            // own callback cleared too.
+            // Cleared before invoking, so a callback that starts a new transition from here keeps
+            // its own callback.
             if (queuedAction != null)
             {
-                queuedAction();
+                var action = queuedAction;
                 queuedAction = null;
+                action();
             }
 
             // Deactivating triggers OnDisable, but IsTransitioning is already false so nothing
-            // runs twice.
-            if (disableWhenHidden && currentState == TransitionTarget.Hidden)
+            // runs twice; a transition the callback started keeps the element active.
+            if (disableWhenHidden && currentState == TransitionTarget.Hidden && !IsTransitioning)
             {
                 gameObject.SetActive(false);
             }
@@ -259,12 +260,13 @@ public class UiElement : MonoBehaviour
 
         if (queuedAction != null)
         {
-            queuedAction();
+            var action = queuedAction;
             queuedAction = null;
+            action();
         }
         
 
-        if (disableWhenHidden && newState == TransitionTarget.Hidden)
+        if (disableWhenHidden && newState == TransitionTarget.Hidden && !IsTransitioning)
         {
             gameObject.SetActive(false);
         }

@@ -180,6 +180,7 @@ public class UnlockPanelController : MonoBehaviour
             normalPanelsParent.GetComponent<RectTransform>().anchoredPosition = normalRewardPanelBasePos;
         }
 
+        chapterBadge.transform.localScale = Vector3.zero;
         normalPanelsParent.transform.localScale = Vector3.zero;
         adPanelsParent.transform.localScale = Vector3.zero;
         ParticleSystem ch = chapterBadge.GetComponentInChildren<ParticleSystem>();

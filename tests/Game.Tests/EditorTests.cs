@@ -232,6 +232,9 @@ public class EditorTests
         Assert.Equal(new Color(0f, 1f, 0f, 0.4f), Editor.bColorShadow.color);
         Assert.True(background.transform.Find("BlocksBackground").gameObject.activeSelf);
         Assert.False(background.transform.Find("FlatBackground").gameObject.activeSelf);
+        // The block background draws with the animated copy, the flat one with the static copy.
+        Assert.Same(background.AnimatedMaterial, background.transform.Find("BlocksBackground").GetComponent<Renderer>().sharedMaterial);
+        Assert.Same(background.StaticMaterial, background.transform.Find("FlatBackground").GetComponent<Renderer>().sharedMaterial);
 
         Play.Lines("type SaveIdField colours", "press SaveButton");
         var level = Editor.levelConfig.levels.Last();

@@ -27,11 +27,9 @@ public class LevelSelectShopTests
     }
 
     /// <summary>How far the lock body is tilted, in degrees either way.</summary>
-    static float LockAngle(UnlockPanelController panel)
-    {
-        float z = panel.transform.Find("LockParent/UnlockButton/LockBody").localEulerAngles.z;
-        return Mathf.Min(z, 360f - z);
-    }
+    static float LockAngle(UnlockPanelController panel) => Tilt(panel.transform.Find("LockParent/UnlockButton/LockBody"));
+
+    static float Tilt(Transform body) => Mathf.Min(body.localEulerAngles.z, 360f - body.localEulerAngles.z);
 
     [Fact]
     public void G7_LevelSelectShowsCurrentChapterAndTileStartsLevel() => Fresh.Run(() =>
@@ -104,7 +102,11 @@ public class LevelSelectShopTests
         Assert.True(unlock.TutorialVisible);
         Assert.True(Sample(() => LockAngle(unlock)).max > 1f);
 
-        Play.Lines("press UnlockButton");
+        var unlockButton = unlock.GetComponentInChildren<Button>();
+        Ui.PressButton(unlockButton);
+        Host.RunFrames(10);
+        Assert.True(Ui.PressButton(unlockButton)); // a second tap while the unlock animation runs grants nothing more
+        Play.Lines("wait 3");
         Assert.True(LevelManager.IsChapterUnlocked(1));
         Assert.True(LevelManager.IsLevelUnlocked(9));
         Assert.True(Levels.RewardPopupVisible);
@@ -154,6 +156,7 @@ public class LevelSelectShopTests
         Assert.True(grid.payWallPanel.gameObject.activeInHierarchy);
         Assert.False(grid.unlockPanel.gameObject.activeSelf);
         Assert.False(Levels.transform.Find("RightArrowButton").gameObject.activeSelf);
+        Assert.True(Sample(() => Tilt(grid.payWallPanel.transform.Find("PayWallLock/PayWallLockBody"))).max > 1f); // the lock shakes
         Play.Lines("drag 800 960 200 960 0.1");
         Assert.Equal(5, Levels.ActivePanel.PanelId);
 

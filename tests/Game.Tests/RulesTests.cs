@@ -56,6 +56,12 @@ public class RulesTests
             axes = new List<SerializableAxis> { new SerializableAxis { movementType = Axis.MovementTypes.Translation, directionVector = IntVec3.forward, translationDistance = 2 } },
             checkpoints = new List<Checkpoint>(), startPositionOffset = V(0, 0, 2)
         });
+        var tilted = Block.Initialize(new SerializableBlock
+        {
+            pivot = V(4, 5, 0), cells = new List<IntVec3> { V(0, 0, 0), V(0, 1, 0) },
+            axes = new List<SerializableAxis> { new SerializableAxis { movementType = Axis.MovementTypes.Rotation, directionVector = IntVec3.right } },
+            checkpoints = new List<Checkpoint>(), startRotation = Quaternion.Euler(0, 90, 0)
+        });
 
         var start = new[] { V(0, 5, -1), V(0, 5, 0), V(0, 6, -1) };
         Assert.Equal(start, Cells(turn));
@@ -75,7 +81,17 @@ public class RulesTests
         Assert.Equal(ValidCells(slide), Cells(slide));
         Move(slide.GetAxes()[0]);
         Assert.Equal(new[] { V(0, 5, 6), V(1, 5, 6) }, Cells(slide));
-        Assert.Equal(4 + 2, GameManager.Instance.MovesDone);
+        // On a block turned away from its axis, the instant move the pathfinder looks ahead with ends where the
+        // animated move does, and its undo puts the block back.
+        var before = Cells(tilted);
+        tilted.GetAxes()[0].DoMoveImmediately();
+        var instant = Cells(tilted);
+        tilted.GetAxes()[0].DoMoveBackImmediately();
+        Assert.Equal(before, Cells(tilted));
+        Move(tilted.GetAxes()[0]);
+        Assert.Equal(instant, Cells(tilted));
+        Assert.NotEqual(before, instant);
+        Assert.Equal(4 + 2 + 1, GameManager.Instance.MovesDone);
     });
 
     [Fact]

@@ -91,6 +91,16 @@ namespace UnityEngine.UI
 		protected override void OnDestroy()
 		{
 			base.OnDestroy();
+			// The mesh made in Awake is released with the image; outside play mode only
+			// DestroyImmediate is allowed.
+			if (Application.isPlaying)
+			{
+				UnityEngine.Object.Destroy(BlinkMesh);
+			}
+			else
+			{
+				UnityEngine.Object.DestroyImmediate(BlinkMesh);
+			}
 			Blink componentInChildren = GetComponentInChildren<Blink>();
 			if (componentInChildren != null)
 			{

@@ -93,6 +93,21 @@ namespace UnityEngine.UI
 			UpdateMaterial();
 		}
 
+		protected override void OnDestroy()
+		{
+			base.OnDestroy();
+			// The mesh made in Awake is released with the image; outside play mode only
+			// DestroyImmediate is allowed.
+			if (Application.isPlaying)
+			{
+				UnityEngine.Object.Destroy(BlinkMesh);
+			}
+			else
+			{
+				UnityEngine.Object.DestroyImmediate(BlinkMesh);
+			}
+		}
+
 		protected override void OnPopulateMesh(VertexHelper toFill)
 		{
 			base.OnPopulateMesh(toFill);
