@@ -127,7 +127,7 @@ public class EditableBlock : MonoBehaviour {
         var cells = new GameObject("Cells");
         cells.transform.SetParent(blockObj.transform);
         Utils.ResetTransform(cells.transform);
-        var cellObj = Instantiate(LevelEditorManager.CellPrefab) as GameObject;
+        var cellObj = Instantiate(LevelEditorManager.CellPrefab);
         cellObj.name = "Cell";
         cellObj.transform.SetParent(cells.transform);
         Utils.ResetTransform(cellObj.transform);
@@ -150,7 +150,7 @@ public class EditableBlock : MonoBehaviour {
         cells.transform.SetParent(blockObj.transform);
         Utils.ResetTransform(cells.transform);
         foreach (IntVec3 cell in serializableBlock.cells) {
-            var cellObj = Instantiate(LevelEditorManager.CellPrefab) as GameObject;
+            var cellObj = Instantiate(LevelEditorManager.CellPrefab);
             cellObj.name = "Cell";
             cellObj.transform.SetParent(cells.transform);
             Utils.ResetTransform(cellObj.transform);
@@ -208,10 +208,10 @@ public class EditableBlock : MonoBehaviour {
     public int CompareVisualDistance(EditableBlock block) {
         foreach (EditableCell ourCell in cells) {
             foreach (EditableCell theirCell in block.cells) {
-                IntVec3 d1 = ourCell.WorldPosition;
-                IntVec3 d2 = theirCell.WorldPosition;
-                if (IntVec3.GridDistance(d1, d2) != 1) continue;
-                return Utils.GetFlatDepth(d1) > Utils.GetFlatDepth(d2) ? 1 : 0;
+                IntVec3 ourPos = ourCell.WorldPosition;
+                IntVec3 theirPos = theirCell.WorldPosition;
+                if (IntVec3.GridDistance(ourPos, theirPos) != 1) continue;
+                return Utils.GetFlatDepth(ourPos) > Utils.GetFlatDepth(theirPos) ? 1 : 0;
             }
         }
         return -1;
@@ -295,8 +295,8 @@ public class EditableBlock : MonoBehaviour {
             return;
         }
         selectedCell = cell;
-        foreach (EditableCell currentFaceData in cells) {
-            currentFaceData.SelectSoft(IsRemovable);
+        foreach (EditableCell c in cells) {
+            c.SelectSoft(IsRemovable);
         }
         selectedCell.SelectHard(IsRemovable);
     }
@@ -318,20 +318,20 @@ public class EditableBlock : MonoBehaviour {
         }
         // The collision test uses world position, but the new cell is stored by local position
         // relative to the pivot.
-        var direct = selectedCell.WorldPosition + direction;
-        if(LevelEditorManager.CellCollidesWithAnyBlock(direct)) {
+        var target = selectedCell.WorldPosition + direction;
+        if(LevelEditorManager.CellCollidesWithAnyBlock(target)) {
             Debug.LogError("This spot is already occupied by another cell!");
             return;
         }
-        direct = selectedCell.LocalPosition + direction;
-        var cellObj = Instantiate(LevelEditorManager.CellPrefab) as GameObject;
+        target = selectedCell.LocalPosition + direction;
+        var cellObj = Instantiate(LevelEditorManager.CellPrefab);
         cellObj.name = "Cell";
         // Relies on the "Cells" child created in Create; cells are parented there so lookups by
         // child name keep working.
         cellObj.transform.SetParent(transform.Find("Cells"));
         Utils.ResetTransform(cellObj.transform);
         cellObj.GetComponent<MeshRenderer>().material = LevelEditorManager.EditorBlockMaterial;
-        var newCell = new EditableCell(cellObj) { LocalPosition = direct };
+        var newCell = new EditableCell(cellObj) { LocalPosition = target };
         cells.Add(newCell);
         SelectCell(newCell);
     }
@@ -348,7 +348,7 @@ public class EditableBlock : MonoBehaviour {
                 if(pivot + Checkpoints[i].normal == globalCellPosition) return true;
             }
         }
-        return cells.Any(cell => new IntVec3(cell.WorldPosition) == globalCellPosition);
+        return cells.Any(cell => cell.WorldPosition == globalCellPosition);
     }
 
     public IntVec3 SelectedCellWorldPosition() {
@@ -499,9 +499,9 @@ public class EditableBlock : MonoBehaviour {
             // Repeating the same translation direction cycles the handles Both, HandleA, HandleB,
             // then none, since the last case only destroys the axis.
             if (existingAxes.Length == 1 && existingAxes[0].MovementType == Axis.MovementTypes.Translation && existingAxes[0].direction == direction) {
-                var currentHandlerVisibility = existingAxes[0].HandleVisibility;
+                var currentHandleVisibility = existingAxes[0].HandleVisibility;
                 Destroy(existingAxes[0].gameObject);
-                switch (currentHandlerVisibility) {
+                switch (currentHandleVisibility) {
                     case Axis.TranslationHandleVisibility.Both:
                         EditableAxis.Create(axes, direction, translationDistance, Axis.TranslationHandleVisibility.HandleA, arrowTweak);
                         break;
@@ -631,8 +631,7 @@ public class EditableBlock : MonoBehaviour {
             Debug.LogError("Checkpoint can only be placed on one of visible planes!");
             return false;
         }
-        var direct = pivot + direction;
-        if(LevelEditorManager.CellCollidesWithAnyBlock(direct)) {
+        if(LevelEditorManager.CellCollidesWithAnyBlock(pivot + direction)) {
             Debug.LogError("This cell is already occupied!");
             return false;
         }
@@ -679,17 +678,17 @@ public class EditableBlock : MonoBehaviour {
         }
 
         for (int i = 0; i < Checkpoints.Count; i++) {
-            GameObject prefab = Instantiate(LevelEditorManager.CubePrefab) as GameObject;
-            prefab.name = "Checkpoint";
-            prefab.transform.parent = transform;
-            Utils.ResetTransform(prefab.transform);
+            GameObject marker = Instantiate(LevelEditorManager.CubePrefab);
+            marker.name = "Checkpoint";
+            marker.transform.parent = transform;
+            Utils.ResetTransform(marker.transform);
             // Markers sit 0.8 along the normal at 0.6 scale, outside the cell face, and are
             // rotated so local up points along the normal. The start point is gray and others
             // white.
-            prefab.transform.position += (Vector3)Checkpoints[i].normal * 0.8f;
-            prefab.transform.localScale = Vector3.one * 0.6f;
-            prefab.transform.localRotation = Quaternion.FromToRotation(Vector3.up, Checkpoints[i].normal);
-            MeshRenderer renderer = prefab.GetComponent<MeshRenderer>();
+            marker.transform.position += (Vector3)Checkpoints[i].normal * 0.8f;
+            marker.transform.localScale = Vector3.one * 0.6f;
+            marker.transform.localRotation = Quaternion.FromToRotation(Vector3.up, Checkpoints[i].normal);
+            MeshRenderer renderer = marker.GetComponent<MeshRenderer>();
             renderer.material = LevelEditorManager.EditorBlockMaterial;
             renderer.material.color = Checkpoints[i].id == 0 ? Color.gray : Color.white;
 

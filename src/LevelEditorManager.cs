@@ -260,26 +260,26 @@ public class LevelEditorManager : MonoBehaviour
     {
         // Logs and returns true when no block is selected. Every action that needs a selection
         // bails out on true.
-        var itshouldbree = selectedBlock == null;
-        if (itshouldbree)
+        var noneSelected = selectedBlock == null;
+        if (noneSelected)
         {
             Debug.LogError($"No cell selected!");
         }
 
-        return itshouldbree;
+        return noneSelected;
     }
 
     private bool CheckpointDirectionInvalid(IntVec3 direction)
     {
         // The camera sits at (+x, +y, −z) looking toward the origin. So only the right, up and
         // back faces are the camera-facing planes that can hold a checkpoint or start point.
-        var itashouldbree = direction != IntVec3.right && direction != IntVec3.up && direction != IntVec3.back;
-        if (itashouldbree)
+        var invalid = direction != IntVec3.right && direction != IntVec3.up && direction != IntVec3.back;
+        if (invalid)
         {
             Debug.LogError("Checkpoint can only be placed on one of visible planes!");
         }
 
-        return itashouldbree;
+        return invalid;
     }
 
     private void Start() { Instance.StartNewLevelEdition(); }
@@ -369,10 +369,10 @@ public class LevelEditorManager : MonoBehaviour
         // also runs when the name check below then rejects the save.
         CenterLevel();
         var blocks = currentBlocks.Select(block => block.GetSerializableBlock()).ToList();
-        var col1 = EditorBlockMaterial.color;
-        var col2 = EditorBlockMaterial.GetColor("_ShadowColor");
+        var blockColor = EditorBlockMaterial.color;
+        var shadowColor = EditorBlockMaterial.GetColor("_ShadowColor");
         var levelName = saveIdField.text;
-        var level = new Level(blocks, col1, col2, bgParams) {name = levelName, paths = FindSolutionPaths(blocks)};
+        var level = new Level(blocks, blockColor, shadowColor, bgParams) {name = levelName, paths = FindSolutionPaths(blocks)};
         
         if (levelConfig.levels == null)
         {
@@ -437,9 +437,9 @@ public class LevelEditorManager : MonoBehaviour
         var idx = levelConfig.levels.IndexOf(targetedLevel);
         CenterLevel();
         var blocks = currentBlocks.Select(block => block.GetSerializableBlock()).ToList();
-        var col1 = EditorBlockMaterial.color;
-        var col2 = EditorBlockMaterial.GetColor("_ShadowColor");
-        var level = new Level(blocks, col1, col2, bgParams) {name = levelName, paths = FindSolutionPaths(blocks)};
+        var blockColor = EditorBlockMaterial.color;
+        var shadowColor = EditorBlockMaterial.GetColor("_ShadowColor");
+        var level = new Level(blocks, blockColor, shadowColor, bgParams) {name = levelName, paths = FindSolutionPaths(blocks)};
         // Remove then insert at the same index, so the replaced level keeps its place in the list.
         levelConfig.levels.RemoveAt(idx);
         levelConfig.levels.Insert(idx, level);
@@ -524,11 +524,11 @@ public class LevelEditorManager : MonoBehaviour
     {
         for (int i = 0; i < 10; i++)
         {
-            var idx = 1 << i;
-            if (!usedCheckpointIds.Contains(idx))
+            var id = 1 << i;
+            if (!usedCheckpointIds.Contains(id))
             {
-                usedCheckpointIds.Add(idx);
-                return idx;
+                usedCheckpointIds.Add(id);
+                return id;
             }
         }
 
@@ -671,8 +671,8 @@ public class LevelEditorManager : MonoBehaviour
     /// </summary>
     private void UpdateColor(Color color)
     {
-        var activeImg = new Color(0f, 1f, 0f, 0.4f);
-        var notActiveImg = new Color(1f, 1f, 1f, 0.4f);
+        var activeColor = new Color(0f, 1f, 0f, 0.4f);
+        var notActiveColor = new Color(1f, 1f, 1f, 0.4f);
         color.a = alpha;
         Image activeButton;
         switch (colorPickerMode)
@@ -707,33 +707,33 @@ public class LevelEditorManager : MonoBehaviour
 
         foreach (var button in colorButtons)
         {
-            button.color = button == activeButton ? activeImg : notActiveImg;
+            button.color = button == activeButton ? activeColor : notActiveColor;
         }
     }
 
-    private void UpdateBotGradient(float val)
+    private void UpdateBotGradient(float size)
     {
-        bgParams.bottomGradientSize = val;
+        bgParams.bottomGradientSize = size;
         ApplyBgParamsToMaterials();
     }
 
-    private void UpdateTopGradient(float val)
+    private void UpdateTopGradient(float size)
     {
-        bgParams.topGradientSize = val;
+        bgParams.topGradientSize = size;
         ApplyBgParamsToMaterials();
     }
 
-    private void UpdateLightStrength(float val)
+    private void UpdateLightStrength(float strength)
     {
-        bgParams.lightStrength = val;
+        bgParams.lightStrength = strength;
         ApplyBgParamsToMaterials();
     }
 
-    private void HandleAlphaSliderChanged(float val)
+    private void HandleAlphaSliderChanged(float value)
     {
-        alpha = val;
+        alpha = value;
         // Shows alpha on a 0–255 scale, truncated. A value of 0.5 shows as 127.
-        iAlpha.text = ((int) (val * 255)).ToString();
+        iAlpha.text = ((int) (value * 255)).ToString();
         var c = colorPicker.color;
         c.a = alpha;
         UpdateColor(c);
@@ -743,8 +743,8 @@ public class LevelEditorManager : MonoBehaviour
     public void SetBackgroundType(int type)
     {
         
-        var activeImage = new Color(0f, 1f, 0f, 0.4f);
-        var notActiveImage = new Color(1f, 1f, 1f, 0.4f);
+        var activeColor = new Color(0f, 1f, 0f, 0.4f);
+        var notActiveColor = new Color(1f, 1f, 1f, 0.4f);
         var bg = (Background.BackgroundType) type;
         bgParams.type = bg;
 
@@ -753,19 +753,19 @@ public class LevelEditorManager : MonoBehaviour
         switch (bg)
         {
             case Background.BackgroundType.Flat: 
-                bBgFlat.color = activeImage;
-                bBgBlock.color = notActiveImage;
-                bBgHex.color = notActiveImage;
+                bBgFlat.color = activeColor;
+                bBgBlock.color = notActiveColor;
+                bBgHex.color = notActiveColor;
                 break;
             case Background.BackgroundType.Blocks:
-                bBgFlat.color = notActiveImage;
-                bBgBlock.color = activeImage;
-                bBgHex.color = notActiveImage;
+                bBgFlat.color = notActiveColor;
+                bBgBlock.color = activeColor;
+                bBgHex.color = notActiveColor;
                 break;
             case Background.BackgroundType.Hex:
-                bBgFlat.color = notActiveImage;
-                bBgBlock.color = notActiveImage;
-                bBgHex.color = activeImage;
+                bBgFlat.color = notActiveColor;
+                bBgBlock.color = notActiveColor;
+                bBgHex.color = activeColor;
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -1124,8 +1124,8 @@ public class LevelEditorManager : MonoBehaviour
     [UsedImplicitly]
     public void AutoShuffle()
     {
-        var axis = FindObjectsOfType<EditableAxis>();
-        var count = axis.Length * 3;
+        var axes = FindObjectsOfType<EditableAxis>();
+        var count = axes.Length * 3;
 
         foreach (var block in currentBlocks)
         {
@@ -1133,14 +1133,14 @@ public class LevelEditorManager : MonoBehaviour
             block.transform.position = block.Pivot;
         }
 
-        foreach (var a in axis)
+        foreach (var a in axes)
         {
             a.SetMoved(false);
         }
 
         for (int i = 0; i < count; i++)
         {
-            axis[UnityEngine.Random.Range(0, axis.Length)].Clicked();
+            axes[UnityEngine.Random.Range(0, axes.Length)].Clicked();
         }
     }
 
@@ -1236,9 +1236,9 @@ public class LevelEditorManager : MonoBehaviour
         {
             // Each block's current offset from its pivot, such as a shuffle move, is kept and
             // added back after the pivot moves.
-            var currPos = new IntVec3(block.transform.position - block.Pivot);
+            var offset = new IntVec3(block.transform.position - block.Pivot);
             block.MoveTo(block.Pivot + centerInt);
-            block.transform.position += currPos;
+            block.transform.position += offset;
         }
     }
 
