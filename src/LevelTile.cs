@@ -83,14 +83,14 @@ public class LevelTile : MonoBehaviour
     /// </summary>
     public void Populate(int levelId)
     {
-        int maxLevelId = LevelManager.LevelsCount;
+        int levelsCount = LevelManager.LevelsCount;
         bool isUnlocked = LevelManager.IsLevelUnlocked(levelId);
         int currentLevelId = LevelManager.Instance.CurrentLevelId;
 
         assignedLevelId = levelId;
         Button.onClick.RemoveAllListeners();
 
-        if (levelId >= maxLevelId)
+        if (levelId >= levelsCount)
         {
             gameObject.SetActive(false);
 
@@ -187,9 +187,7 @@ public class LevelTile : MonoBehaviour
 
         // Every ninth id (0, 9, 18...) locks input; UnlockInput is only reached in the callback
         // branch.
-        bool shouldLock = assignedLevelId % 9 == 0;
-
-        if (shouldLock)
+        if (assignedLevelId % 9 == 0)
         {
             GameManager.LockInput();
         }

@@ -49,7 +49,7 @@ public class LevelsGridController : MonoBehaviour, IShowable
     {
         PanelId = panelId;
         // Chapter n covers levels n*9 to n*9+8, e.g. chapter 2 shows levels 18 to 26.
-        int firstSceneIndex = panelId * 9;
+        int firstLevelId = panelId * 9;
 
         // Repopulating always clears the paywall flag, so DisplayPayWall must come after Populate
         // or PopulateLocked.
@@ -57,19 +57,19 @@ public class LevelsGridController : MonoBehaviour, IShowable
         payWallPanel.Hide();
 
         for(int i = 0; i < 9; i++)
-            levelTiles[i].Populate(firstSceneIndex + i);
+            levelTiles[i].Populate(firstLevelId + i);
     }
 
     public void PopulateLocked(int panelId)
     {
         PanelId = panelId;
-        int firstSceneIndex = panelId * 9;
+        int firstLevelId = panelId * 9;
 
         payWallVisible = false;
         payWallPanel.Hide();
 
         for(int i = 0; i < 9; i++)
-            levelTiles[i].SetToLockedState(firstSceneIndex + i);
+            levelTiles[i].SetToLockedState(firstLevelId + i);
     }
 
     public void AnimateTilesUnlock(System.Action callback = null)
@@ -153,7 +153,7 @@ public class LevelsGridController : MonoBehaviour, IShowable
 
     public void Center(float time = 0.5f)
     {
-        var tween = LeanTween.move(RectTransform, basePos, time).setEaseOutCubic();
+        LeanTween.move(RectTransform, basePos, time).setEaseOutCubic();
     }
 
     public void Disable()

@@ -31,7 +31,7 @@ public class LevelsPanelController : MonoBehaviour, IShowable
         get { return gridPanels[panelSwapFlag ? 1 : 0]; }
     }
 
-    public LevelsGridController InactvePanel
+    public LevelsGridController InactivePanel
     {
         get { return gridPanels[panelSwapFlag ? 0 : 1]; }
     }
@@ -276,7 +276,7 @@ public class LevelsPanelController : MonoBehaviour, IShowable
 
         // Instant changes rewrite the grid on screen; animated ones fill the hidden grid, which
         // then slides in.
-        var levelPanel = instant ? ActivePanel : InactvePanel;
+        var levelPanel = instant ? ActivePanel : InactivePanel;
 
         if(blockDoorsOpened)
         {
@@ -308,14 +308,14 @@ public class LevelsPanelController : MonoBehaviour, IShowable
         var direction = (panelId > prevPanelId) ? UiManager.Direction.Left : UiManager.Direction.Right;
 
         ActivePanel.Hide(direction, ActivePanel.Disable);
-        var inactivePanel = InactvePanel;
+        var inactivePanel = InactivePanel;
         inactivePanel.Show(direction, () =>
         {
             inactivePanel.unlockPanel.TryShowTutorial();
             GameManager.UnlockInput();
         });
 
-        // The flip comes after both tweens are started, so ActivePanel and InactvePanel above
+        // The flip comes after both tweens are started, so ActivePanel and InactivePanel above
         // still refer to the old pair.
         panelSwapFlag = !panelSwapFlag;
     }

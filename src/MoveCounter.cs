@@ -51,7 +51,7 @@ public class MoveCounter : MonoBehaviour
         gameObject.SetActive(true);
 
         LeanTween.cancel(gameObject);
-        LeanTween.value(gameObject, (val) => canvasGroup.alpha = val, 0, 1, 0.5f);
+        LeanTween.value(gameObject, (alpha) => canvasGroup.alpha = alpha, 0, 1, 0.5f);
 
         isVisible = true;
 
@@ -62,21 +62,18 @@ public class MoveCounter : MonoBehaviour
 
         var level = LevelManager.Instance.CurrentLevel;
 
-        var oneCrown = level.movesForCrown;
-        var twoCrowns = level.movesForTwoCrowns;
+        var movesForOneCrown = level.movesForCrown;
+        var movesForTwoCrowns = level.movesForTwoCrowns;
 
-        var first = oneCrown;
-        var second = twoCrowns;
-
-        oneCrownAmount.text = first.ToString();
-        twoCrownsAmount.text = second.ToString();
+        oneCrownAmount.text = movesForOneCrown.ToString();
+        twoCrownsAmount.text = movesForTwoCrowns.ToString();
 
         // Example: 20 moves for one crown and 12 for two gives lengths 12, 8 and 12. Sliders 0 and
         // 2 share that length; a two-crown value above the one-crown value makes slider 1's
         // maximum negative.
-        sliders[0].maxValue = second;
-        sliders[1].maxValue = first - second;
-        sliders[2].maxValue = second;
+        sliders[0].maxValue = movesForTwoCrowns;
+        sliders[1].maxValue = movesForOneCrown - movesForTwoCrowns;
+        sliders[2].maxValue = movesForTwoCrowns;
 
         for (int i = 0; i < sliders.Length; i++)
         {
@@ -96,7 +93,7 @@ public class MoveCounter : MonoBehaviour
             {
                 var slider = sliders[i];
 
-                LeanTween.value(sliders[i].gameObject, (val) => slider.value = val, sliders[i].value, sliders[i].value - 1, 0.3f);
+                LeanTween.value(sliders[i].gameObject, (value) => slider.value = value, sliders[i].value, sliders[i].value - 1, 0.3f);
 
                 return;
             }
@@ -129,6 +126,6 @@ public class MoveCounter : MonoBehaviour
         gameObject.SetActive(true);
 
         LeanTween.cancel(gameObject);
-        LeanTween.value(gameObject, (val) => canvasGroup.alpha = val, startAlpha, 0, time).setOnComplete(() => gameObject.SetActive(false));
+        LeanTween.value(gameObject, (alpha) => canvasGroup.alpha = alpha, startAlpha, 0, time).setOnComplete(() => gameObject.SetActive(false));
     }
 }

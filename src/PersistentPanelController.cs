@@ -47,7 +47,7 @@ public class PersistentPanelController : MonoBehaviour
     /// <summary>
     /// Idempotent; subscribes to level load events once and syncs counts and icons.
     /// </summary>
-    public void Initailize()
+    public void Initialize()
     {
         if (initialized)
         {
@@ -292,9 +292,9 @@ public class PersistentPanelController : MonoBehaviour
     /// </summary>
     private void UpdateIconVisibility()
     {
-        int i = LevelManager.Instance.CurrentLevelId;
+        int currentLevelId = LevelManager.Instance.CurrentLevelId;
 
-        if (i >= 6)
+        if (currentLevelId >= 6)
         {
             hintButtonImage.transform.parent.gameObject.SetActive(true);
             hintAmount.color = hintButtonImage.color = inactivePowerupColor;
@@ -304,7 +304,7 @@ public class PersistentPanelController : MonoBehaviour
             hintButtonImage.transform.parent.gameObject.SetActive(false);
         }
 
-        if (i >= 8)
+        if (currentLevelId >= 8)
         {
             brickButtonImage.transform.parent.gameObject.SetActive(true);
             brickAmount.color = brickButtonImage.color = inactivePowerupColor;

@@ -78,10 +78,10 @@ public class Tutorial : MonoBehaviour {
   /// move listeners and shows the first prompt.
   /// </summary>
   private void TryShowTutorial() {
-    int levelToCheck = TutorialsPassed;
-    // A numeric comparison, not a bit test. Any value of 327 or more counts as all done, and 256
-    // alone (only level 8 passed) also passes it.
-    if (levelToCheck >= tutorialCompletedMask) { // if all tutorials done
+    int passedMask = TutorialsPassed;
+    // A numeric comparison, not a bit test. Any value of 327 or more counts as all done, even with
+    // a tutorial's bit missing.
+    if (passedMask >= tutorialCompletedMask) { // if all tutorials done
       LevelManager.Instance.OnLevelLoadFinished -= onLevelLoadFinishedHandler;
       LevelManager.Instance.OnLevelLoadStart -= onLevelStartedHandler;
       GameManager.Instance.OnLevelCompleted -= onLevelCompletedHandler;
@@ -99,7 +99,7 @@ public class Tutorial : MonoBehaviour {
     }
 
     // The tutorial for this level was already completed once, so it is not repeated.
-    if (IsBitSet(levelToCheck, currentLevelId)) {
+    if (IsBitSet(passedMask, currentLevelId)) {
       return;
     }
 
@@ -126,13 +126,13 @@ public class Tutorial : MonoBehaviour {
     axisContainers = FindObjectsOfType<AxisContainer>();
     movesDone.Clear();
     foreach (AxisContainer axisContainer in axisContainers) {
-      bool AxisAlreadyExist = false;
+      bool axisAlreadyExists = false;
       foreach (var pair in movesDone) {
         if (pair.Key.axis == axisContainer.axis) {
-          AxisAlreadyExist = true;
+          axisAlreadyExists = true;
         }
       }
-      if (AxisAlreadyExist) {
+      if (axisAlreadyExists) {
         continue;
       }
       movesDone.Add(axisContainer, 0);
@@ -237,16 +237,16 @@ public class Tutorial : MonoBehaviour {
         // An even count means this axis has not been moved an odd number of times yet, so it is
         // the next one to point at.
         if (pair.Value % 2 == 0) {
-          Vector3 offestForPointer = Vector3.zero;
+          Vector3 pointerOffset = Vector3.zero;
           if (currentLevelId == 2) {
             if (pair.Key.axis.DirectionVector == IntVec3.down) {
-              offestForPointer = new Vector3(0, 0, -0.5f);
+              pointerOffset = new Vector3(0, 0, -0.5f);
             }
             else {
-              offestForPointer = new Vector3(0, .5f, 0);
+              pointerOffset = new Vector3(0, .5f, 0);
             }
           }
-          ShowAt(pair.Key.transform.position + offestForPointer);
+          ShowAt(pair.Key.transform.position + pointerOffset);
           break;
         }
       }

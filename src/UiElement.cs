@@ -12,7 +12,7 @@ public class UiElement : MonoBehaviour
     /// Cancel drops the pending callback, CallImmediately fires it now, Postpone runs it after the
     /// new transition together with the new callback.
     /// </summary>
-    public enum InterruptCallbackPoilcy
+    public enum InterruptCallbackPolicy
     {
         Cancel,
         CallImmediately,
@@ -79,7 +79,7 @@ public class UiElement : MonoBehaviour
     public bool IsVisible => currentState == TransitionTarget.Visible;
 
     public void Show(float time = 1f, Action callback = null, InterruptTransitionPolicy interruptTransitionPolicy = InterruptTransitionPolicy.SaveProgress,
-        InterruptCallbackPoilcy interruptCallbackPoilcy = InterruptCallbackPoilcy.CallImmediately)
+        InterruptCallbackPolicy interruptCallbackPolicy = InterruptCallbackPolicy.CallImmediately)
     {
         // Must be active for Update to animate the slide in.
         if (disableWhenHidden && !gameObject.activeSelf)
@@ -87,32 +87,32 @@ public class UiElement : MonoBehaviour
             gameObject.SetActive(true);
         }
 
-        SetTransitionTarget(TransitionTarget.Visible, time, callback, interruptTransitionPolicy, interruptCallbackPoilcy);
+        SetTransitionTarget(TransitionTarget.Visible, time, callback, interruptTransitionPolicy, interruptCallbackPolicy);
     }
 
     public void Hide(float time = 1f, Action callback = null, InterruptTransitionPolicy interruptTransitionPolicy = InterruptTransitionPolicy.SaveProgress,
-        InterruptCallbackPoilcy interruptCallbackPoilcy = InterruptCallbackPoilcy.CallImmediately)
+        InterruptCallbackPolicy interruptCallbackPolicy = InterruptCallbackPolicy.CallImmediately)
     {
-        SetTransitionTarget(TransitionTarget.Hidden, time, callback, interruptTransitionPolicy, interruptCallbackPoilcy);
+        SetTransitionTarget(TransitionTarget.Hidden, time, callback, interruptTransitionPolicy, interruptCallbackPolicy);
     }
 
     private void SetTransitionTarget(TransitionTarget transitionTarget, float time, Action callback, InterruptTransitionPolicy interruptTransitionPolicy,
-        InterruptCallbackPoilcy interruptCallbackPoilcy)
+        InterruptCallbackPolicy interruptCallbackPolicy)
     {
         if (IsTransitioning)
         {
-            switch (interruptCallbackPoilcy)
+            switch (interruptCallbackPolicy)
             {
-                case InterruptCallbackPoilcy.Cancel:
+                case InterruptCallbackPolicy.Cancel:
                     queuedAction = callback;
                     break;
 
-                case InterruptCallbackPoilcy.CallImmediately:
+                case InterruptCallbackPolicy.CallImmediately:
                     queuedAction?.Invoke();
                     queuedAction = callback;
                     break;
 
-                case InterruptCallbackPoilcy.Postpone:
+                case InterruptCallbackPolicy.Postpone:
                     if (queuedAction != null)
                     {
                         // Captures the earlier callback before queuedAction is replaced, so the
@@ -132,7 +132,7 @@ public class UiElement : MonoBehaviour
                     break;
 
                 default:
-                    throw new ArgumentOutOfRangeException(nameof(interruptCallbackPoilcy), interruptCallbackPoilcy, null);
+                    throw new ArgumentOutOfRangeException(nameof(interruptCallbackPolicy), interruptCallbackPolicy, null);
             }
 
             switch (interruptTransitionPolicy)
@@ -197,18 +197,18 @@ public class UiElement : MonoBehaviour
 
         timePassed += Time.deltaTime;
 
-        Vector2 hiddenOffset, visibleOffset;
-        // Names are relative to the target: the lerp always runs from hiddenOffset to
-        // visibleOffset, which for Hide are the base and hidden positions.
+        Vector2 startPos, endPos;
+        // The lerp always runs from startPos to endPos, which for Hide are the base and hidden
+        // positions.
         switch (target)
         {
             case TransitionTarget.Visible:
-                hiddenOffset = basePosition + hideVector;
-                visibleOffset = basePosition;
+                startPos = basePosition + hideVector;
+                endPos = basePosition;
                 break;
             case TransitionTarget.Hidden:
-                hiddenOffset = basePosition;
-                visibleOffset = basePosition + hideVector;
+                startPos = basePosition;
+                endPos = basePosition + hideVector;
                 break;
             default:
                 throw new ArgumentOutOfRangeException();
@@ -216,7 +216,7 @@ public class UiElement : MonoBehaviour
 
         if (timePassed >= duration)
         {
-            rectTransform.anchoredPosition = visibleOffset;
+            rectTransform.anchoredPosition = endPos;
             currentState = target;
             target = TransitionTarget.None;
             timePassed = 0f;
@@ -244,7 +244,7 @@ public class UiElement : MonoBehaviour
         
         currentProgress = Mathf.Clamp01(timePassed / duration);
 
-        rectTransform.anchoredPosition = Vector2.Lerp(hiddenOffset, visibleOffset, Mathf.SmoothStep(0, 1, currentProgress));
+        rectTransform.anchoredPosition = Vector2.Lerp(startPos, endPos, Mathf.SmoothStep(0, 1, currentProgress));
     }
 
     private void SetStateInstantly(TransitionTarget newState)

@@ -3,14 +3,14 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Slides the nav menu elements in and out behind a single menu button. blockButtons counts the
+/// Slides the nav menu elements in and out behind a single menu button. buttonLockCount counts the
 /// transitions still in flight.
 /// </summary>
 public class UiHandler : MonoBehaviour
 {
 	private static UiHandler _instance;
 	// Prevent player from from spam clicking menu buttons - this property is true when at least one button is blocked
-	private bool ButtonsLocked => blockButtons > 0;
+	private bool ButtonsLocked => buttonLockCount > 0;
 	[Space,Header("UI Elements"),SerializeField]
 	private RectTransform uiParent;
 	[SerializeField]
@@ -39,7 +39,7 @@ public class UiHandler : MonoBehaviour
 	/// releases one. A callback interrupted with Cancel never runs, so ShowMenu and HideMenu
 	/// release that lock themselves before taking a new one.
 	/// </summary>
-	private int blockButtons;
+	private int buttonLockCount;
 	private bool menuVisible;
 	
 	#region Initialization
@@ -75,7 +75,7 @@ public class UiHandler : MonoBehaviour
 		
 		UpdateMuteButton();
 		menuButton.Show(buttonAnimationTime, null, UiElement.InterruptTransitionPolicy.SaveProgress,
-						UiElement.InterruptCallbackPoilcy.CallImmediately);
+						UiElement.InterruptCallbackPolicy.CallImmediately);
 	}
 	
 	#endregion
@@ -91,12 +91,12 @@ public class UiHandler : MonoBehaviour
 	#region Button locking
 	private void LockButtons()
 	{
-		blockButtons++;
+		buttonLockCount++;
 	}
 	
 	private void UnlockButtons()
 	{
-		blockButtons--;
+		buttonLockCount--;
 	}
 	#endregion
 	
@@ -120,7 +120,7 @@ public class UiHandler : MonoBehaviour
 				// button back.
 				menuElements[i].Show(buttonAnimationTime, i == 0 ? (System.Action) UnlockButtons : null,
 									 UiElement.InterruptTransitionPolicy.SaveProgress,
-									 UiElement.InterruptCallbackPoilcy.Cancel);
+									 UiElement.InterruptCallbackPolicy.Cancel);
 			}
 		}
 		else menuButton.Hide(buttonAnimationTime, () =>
@@ -128,8 +128,8 @@ public class UiHandler : MonoBehaviour
 			for (int i = 0; i < menuElements.Count; i++)
 				menuElements[i].Show(buttonAnimationTime, i == 0 ? (System.Action) UnlockButtons : null,
 									 UiElement.InterruptTransitionPolicy.SaveProgress,
-									 UiElement.InterruptCallbackPoilcy.CallImmediately);
-		}, UiElement.InterruptTransitionPolicy.SaveProgress, UiElement.InterruptCallbackPoilcy.Cancel);
+									 UiElement.InterruptCallbackPolicy.CallImmediately);
+		}, UiElement.InterruptTransitionPolicy.SaveProgress, UiElement.InterruptCallbackPolicy.Cancel);
 	}
 
 	private void HideMenu()
@@ -145,7 +145,7 @@ public class UiHandler : MonoBehaviour
 		if (menuButton.IsTransitioning)
 		{
 			menuButton.Show(buttonAnimationTime, UnlockButtons, UiElement.InterruptTransitionPolicy.SaveProgress,
-							UiElement.InterruptCallbackPoilcy.Cancel);
+							UiElement.InterruptCallbackPolicy.Cancel);
 		}
 		else for (int i = 0; i < menuElements.Count; i++)
 		{
@@ -154,9 +154,9 @@ public class UiHandler : MonoBehaviour
 			menuElements[i].Hide(buttonAnimationTime, i == 0
 									 ? () => menuButton.Show(buttonAnimationTime, UnlockButtons,
 															 UiElement.InterruptTransitionPolicy.SaveProgress,
-															 UiElement.InterruptCallbackPoilcy.CallImmediately)
+															 UiElement.InterruptCallbackPolicy.CallImmediately)
 									 : (System.Action) null, UiElement.InterruptTransitionPolicy.SaveProgress,
-								 UiElement.InterruptCallbackPoilcy.Cancel);
+								 UiElement.InterruptCallbackPolicy.Cancel);
 		}
 	}
 

@@ -119,7 +119,7 @@ public class UiManager : MonoBehaviour
 		currentPanel = gameplayPanel;
 		CanvasWidth = rt.sizeDelta.x;
 
-		persistentPanel.Initailize();
+		persistentPanel.Initialize();
 		levelsPanel.Initialize();
 		gameplayPanel.Initialize();
 
@@ -146,12 +146,10 @@ public class UiManager : MonoBehaviour
 		var ratio = h / (float) w;
 
 		// We need to scale the canvas since our target resolution is 16:9 but sometimes it's 18.5:9 for example
-		float multiplier;
 		if (ratio > 16 / 9.0f)
 		{
-			multiplier = 0.0f;
 			var scaler = GetComponent<CanvasScaler>();
-			scaler.matchWidthOrHeight = multiplier;
+			scaler.matchWidthOrHeight = 0.0f;
 		}
 	}
 

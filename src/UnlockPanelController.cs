@@ -155,8 +155,8 @@ public class UnlockPanelController : MonoBehaviour
         lockParent.transform.localScale = Vector3.zero;
         chapterImage.transform.localScale = Vector3.zero;
         LeanTween.scale(lockParent, Vector3.one, 1f).setEaseOutQuad();
-        var lockScaleTween = LeanTween.scale(chapterImage.gameObject, Vector3.one, 1f).setEaseOutQuad();
-        if (callback != null) lockScaleTween.setOnComplete(callback);
+        var imageScaleTween = LeanTween.scale(chapterImage.gameObject, Vector3.one, 1f).setEaseOutQuad();
+        if (callback != null) imageScaleTween.setOnComplete(callback);
     }
 
     public void AnimatePopupShow(System.Action callback = null)
