@@ -64,8 +64,8 @@ public static class AdsManager
         get
         {
             string variable = Core.Plugins.Config.GetParameter("INTERSTITIAL_FREE_SESSIONS", "1");
-            if (int.TryParse(variable, out int interval))
-                return interval;
+            if (int.TryParse(variable, out int amount))
+                return amount;
             else 
                 return 1;
         }

@@ -340,14 +340,14 @@ public class Background : MonoBehaviour
         originalPosition = transform.localPosition;
         originalRotation = transform.localRotation;
 
-        var localPosition = transform.position;
-        var localRotation = transform.rotation;
+        var worldPosition = transform.position;
+        var worldRotation = transform.rotation;
         var localScale = transform.localScale;
         // World position, rotation and scale are reapplied after unparenting so the backdrop stays
         // where it was.
         transform.parent = null;
-        transform.position = localPosition;
-        transform.rotation = localRotation;
+        transform.position = worldPosition;
+        transform.rotation = worldRotation;
         transform.localScale = localScale;
 
         transform.Translate(Vector3.back*100f, Space.World);
@@ -363,7 +363,7 @@ public class Background : MonoBehaviour
 
         for (int i = 0; i < 2; i++)
         {
-            var clone = (GameObject) Instantiate(blocksBackground);
+            var clone = Instantiate(blocksBackground);
             clone.transform.parent = transform;
             clone.transform.position = blocksBackground.transform.position;
             clone.transform.rotation = blocksBackground.transform.rotation;

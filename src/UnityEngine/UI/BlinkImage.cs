@@ -101,18 +101,18 @@ namespace UnityEngine.UI
 			{
 				UnityEngine.Object.DestroyImmediate(BlinkMesh);
 			}
-			Blink componentInChildren = GetComponentInChildren<Blink>();
-			if (componentInChildren != null)
+			Blink blink = GetComponentInChildren<Blink>();
+			if (blink != null)
 			{
 				// Destroy is not allowed in edit mode, so DestroyImmediate is used outside play
 				// mode.
 				if (Application.isPlaying)
 				{
-					UnityEngine.Object.Destroy(componentInChildren.gameObject);
+					UnityEngine.Object.Destroy(blink.gameObject);
 				}
 				else
 				{
-					UnityEngine.Object.DestroyImmediate(componentInChildren.gameObject);
+					UnityEngine.Object.DestroyImmediate(blink.gameObject);
 				}
 			}
 		}
@@ -125,11 +125,11 @@ namespace UnityEngine.UI
 				Debug.LogError("Blink already found in children!");
 				return blink;
 			}
-			GameObject gameObject = new GameObject("Blink");
-			gameObject.transform.parent = base.transform;
-			gameObject.transform.localPosition = Vector3.zero;
-			gameObject.transform.localScale = Vector3.one;
-			blink = gameObject.AddComponent<Blink>();
+			GameObject blinkObject = new GameObject("Blink");
+			blinkObject.transform.parent = base.transform;
+			blinkObject.transform.localPosition = Vector3.zero;
+			blinkObject.transform.localScale = Vector3.one;
+			blink = blinkObject.AddComponent<Blink>();
 			blink.SetMaterialDirty();
 			blink.SetDirty();
 			return blink;
@@ -162,9 +162,9 @@ namespace UnityEngine.UI
 			Vector3[] vertices = BlinkMesh.vertices;
 			for (int i = 0; i < colors.Length; i++)
 			{
-				Color value = MapDirection(vertices[i], directionMapBounds);
-				value.a = colors[i].a;
-				colors[i] = value;
+				Color color = MapDirection(vertices[i], directionMapBounds);
+				color.a = colors[i].a;
+				colors[i] = color;
 			}
 			BlinkMesh.colors = colors;
 			if (this.OnMeshChanged != null)
@@ -176,35 +176,34 @@ namespace UnityEngine.UI
 		private Vector4 GetDirectionMapBounds()
 		{
 			Rect pixelAdjustedRect = GetPixelAdjustedRect();
-			Vector4 vector = new Vector4(pixelAdjustedRect.x, pixelAdjustedRect.y, pixelAdjustedRect.x + pixelAdjustedRect.width, pixelAdjustedRect.y + pixelAdjustedRect.height);
+			Vector4 bounds = new Vector4(pixelAdjustedRect.x, pixelAdjustedRect.y, pixelAdjustedRect.x + pixelAdjustedRect.width, pixelAdjustedRect.y + pixelAdjustedRect.height);
 			// The four rect corners are projected onto the direction; min and max give the span
 			// the shine crosses. For a 100x50 rect from (-50,-25) at 0 degrees this returns (-50,
 			// 50, -25, 25).
-			float num = blinkDirection * ((float)Math.PI / 180f);
-			Vector2 vector2 = new Vector2(Mathf.Cos(num), Mathf.Sin(num));
-			float a = Vector2.Dot(new Vector2(vector.x, vector.y), vector2);
-			float b = Vector2.Dot(new Vector2(vector.x, vector.w), vector2);
-			float num2 = Vector2.Dot(new Vector2(vector.z, vector.w), vector2);
-			Vector2 vector3 = new Vector2(vector.z, vector.y);
-			Vector4 vector4 = new Vector4(a, b, num2, Vector2.Dot(vector3, vector2));
-			float num3 = Mathf.Min(vector4.x, Mathf.Min(vector4.y, Mathf.Min(vector4.z, vector4.w)));
-			float num4 = Mathf.Max(vector4.x, Mathf.Max(vector4.y, Mathf.Max(vector4.z, vector4.w)));
-			return new Vector4(num3, num4, vector.y, vector.w);
+			float angle = blinkDirection * Mathf.Deg2Rad;
+			Vector2 dir = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+			float bottomLeft = Vector2.Dot(new Vector2(bounds.x, bounds.y), dir);
+			float topLeft = Vector2.Dot(new Vector2(bounds.x, bounds.w), dir);
+			float topRight = Vector2.Dot(new Vector2(bounds.z, bounds.w), dir);
+			Vector4 projections = new Vector4(bottomLeft, topLeft, topRight, Vector2.Dot(new Vector2(bounds.z, bounds.y), dir));
+			float min = Mathf.Min(projections.x, Mathf.Min(projections.y, Mathf.Min(projections.z, projections.w)));
+			float max = Mathf.Max(projections.x, Mathf.Max(projections.y, Mathf.Max(projections.z, projections.w)));
+			return new Vector4(min, max, bounds.y, bounds.w);
 		}
 
 		private Color MapDirection(Vector2 position, Vector4 axisMinMax)
 		{
-			float num = blinkDirection * ((float)Math.PI / 180f);
-			Vector2 vector = new Vector2(Mathf.Cos(num), Mathf.Sin(num));
-			float num2 = Vector2.Dot(position, vector);
-			num2 -= axisMinMax.x;
-			float num3 = axisMinMax.y - axisMinMax.x;
-			num2 /= num3;
+			float angle = blinkDirection * Mathf.Deg2Rad;
+			Vector2 dir = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+			float along = Vector2.Dot(position, dir);
+			along -= axisMinMax.x;
+			float span = axisMinMax.y - axisMinMax.x;
+			along /= span;
 			float y = (position.y - axisMinMax.z) / (axisMinMax.w - axisMinMax.z);
 			// When not scaling, blinkWidth means units per 100 of span. Width 0.2 over a 200 span
 			// gives 0.1, and over a 100 span gives 0.2.
-			float a = scaleBlinkWithSize ? blinkWidth : (blinkWidth / num3 * 100f);
-			return new Color(num2, a, y);
+			float width = scaleBlinkWithSize ? blinkWidth : (blinkWidth / span * 100f);
+			return new Color(along, width, y);
 		}
 	}
 }

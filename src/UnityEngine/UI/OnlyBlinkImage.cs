@@ -117,9 +117,9 @@ namespace UnityEngine.UI
 			Vector3[] vertices = BlinkMesh.vertices;
 			for (int i = 0; i < colors.Length; i++)
 			{
-				Color value = MapDirection(vertices[i], directionMapBounds);
-				value.a = colors[i].a;
-				colors[i] = value;
+				Color color = MapDirection(vertices[i], directionMapBounds);
+				color.a = colors[i].a;
+				colors[i] = color;
 			}
 			BlinkMesh.colors = colors;
 			Vector2[] uv = BlinkMesh.uv;
@@ -140,32 +140,31 @@ namespace UnityEngine.UI
 		private Vector2 GetDirectionMapBounds()
 		{
 			Rect pixelAdjustedRect = GetPixelAdjustedRect();
-			Vector4 vector = new Vector4(pixelAdjustedRect.x, pixelAdjustedRect.y, pixelAdjustedRect.x + pixelAdjustedRect.width, pixelAdjustedRect.y + pixelAdjustedRect.height);
-			float num = blinkDirection * ((float)Math.PI / 180f);
-			Vector2 vector2 = new Vector2(Mathf.Cos(num), Mathf.Sin(num));
-			float a = Vector2.Dot(new Vector2(vector.x, vector.y), vector2);
-			float b = Vector2.Dot(new Vector2(vector.x, vector.w), vector2);
-			float num2 = Vector2.Dot(new Vector2(vector.z, vector.w), vector2);
-			Vector2 vector3 = new Vector2(vector.z, vector.y);
-			Vector4 vector4 = new Vector4(a, b, num2, Vector2.Dot(vector3, vector2));
-			float num3 = Mathf.Min(vector4.x, Mathf.Min(vector4.y, Mathf.Min(vector4.z, vector4.w)));
-			float num4 = Mathf.Max(vector4.x, Mathf.Max(vector4.y, Mathf.Max(vector4.z, vector4.w)));
+			Vector4 bounds = new Vector4(pixelAdjustedRect.x, pixelAdjustedRect.y, pixelAdjustedRect.x + pixelAdjustedRect.width, pixelAdjustedRect.y + pixelAdjustedRect.height);
+			float angle = blinkDirection * Mathf.Deg2Rad;
+			Vector2 dir = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+			float bottomLeft = Vector2.Dot(new Vector2(bounds.x, bounds.y), dir);
+			float topLeft = Vector2.Dot(new Vector2(bounds.x, bounds.w), dir);
+			float topRight = Vector2.Dot(new Vector2(bounds.z, bounds.w), dir);
+			Vector4 projections = new Vector4(bottomLeft, topLeft, topRight, Vector2.Dot(new Vector2(bounds.z, bounds.y), dir));
+			float min = Mathf.Min(projections.x, Mathf.Min(projections.y, Mathf.Min(projections.z, projections.w)));
+			float max = Mathf.Max(projections.x, Mathf.Max(projections.y, Mathf.Max(projections.z, projections.w)));
 			// Only the projected span is returned, since no vertical position is encoded.
-			return new Vector2(num3, num4);
+			return new Vector2(min, max);
 		}
 
 		private Color MapDirection(Vector2 position, Vector2 axisMinMax)
 		{
-			float num = blinkDirection * ((float)Math.PI / 180f);
-			Vector2 vector = new Vector2(Mathf.Cos(num), Mathf.Sin(num));
-			float num2 = Vector2.Dot(position, vector);
-			num2 -= axisMinMax.x;
-			float num3 = axisMinMax.y - axisMinMax.x;
+			float angle = blinkDirection * Mathf.Deg2Rad;
+			Vector2 dir = new Vector2(Mathf.Cos(angle), Mathf.Sin(angle));
+			float along = Vector2.Dot(position, dir);
+			along -= axisMinMax.x;
+			float span = axisMinMax.y - axisMinMax.x;
 			// Red becomes 0 at the first corner the direction reaches and 1 at the last.
-			num2 /= num3;
+			along /= span;
 			// Same width rule as BlinkImage: without scaling, the width is per 100 units of span.
-			float g = scaleBlinkWithSize ? blinkWidth : (blinkWidth / num3 * 100f);
-			return new Color(num2, g, slopeSmoothing);
+			float g = scaleBlinkWithSize ? blinkWidth : (blinkWidth / span * 100f);
+			return new Color(along, g, slopeSmoothing);
 		}
 	}
 }
