@@ -52,8 +52,7 @@ public static class GameScenes
         var pathRenderer = Fields(pathGo.AddComponent<PathRenderer>(), "cubeMesh", cube, "renderCamera", thumbnailCamera);
         var hintRenderer = Fields(Go("HintRenderer", elements, typeof(MeshFilter), typeof(MeshRenderer)).AddComponent<HintRenderer>(),
             "cubeMesh", cube);
-        var partialGo = Model("PartialPath", elements, new Mesh());
-        var partialPath = Fields(partialGo.AddComponent<PartialPath>(), "pathColor", Color.white);
+        var partialPath = Fields(Model("PartialPath", elements, new Mesh()).AddComponent<PartialPath>(), "pathColor", Color.white);
 
         var crowns = new GameObject[3];
         for (int i = 0; i < 3; i++) crowns[i] = Inactive(Model("Crown" + (i + 1), null, cube));
@@ -306,7 +305,7 @@ public static class GameScenes
     static GameObject TilePrefab()
     {
         var tile = Host.Prefab("LevelTile");
-        var rt = (RectTransform)tile.AddComponent<RectTransform>();
+        var rt = tile.AddComponent<RectTransform>();
         rt.sizeDelta = new Vector2(196f, 248f);
         var background = Ui("TileButton", rt, 0, 0, 196, 248, typeof(BlinkImage), typeof(Button));
         var blink = Ui("Blink", background, 0, 0, 196, 248, typeof(Blink));

@@ -614,7 +614,7 @@ public class Axis
 
     #endregion
 
-    #region Arrow Rotation Retrival Methods
+    #region Arrow Rotation Retrieval Methods
     /// <summary>
     /// Only the six unit directions are accepted; anything else throws, so DirectionVector must be
     /// axis aligned.

@@ -345,7 +345,7 @@ public static class DataManager
     /// <summary>
     /// Unlike Save, this saves the attempts property at once.
     /// </summary>
-    public static void IncreaseLevelAttemtps(int levelId)
+    public static void IncreaseLevelAttempts(int levelId)
     {
         LevelAttempts.attempts[levelId]++;
         Core.Data.SaveProperty(LevelAttemptsKey);

@@ -454,7 +454,7 @@ public class GameManager : MonoBehaviour
 		if (!retryCountIncreased)
 		{
 			retryCountIncreased = true;
-			DataManager.IncreaseLevelAttemtps(LevelManager.Instance.CurrentLevelId);
+			DataManager.IncreaseLevelAttempts(LevelManager.Instance.CurrentLevelId);
 
 			Tracking.TrackEvent(Tracking.EventType.LevelStart);
 		}
@@ -712,8 +712,7 @@ public class GameManager : MonoBehaviour
 	private Vector2 touchInertiaVector = Vector2.zero;
 	private void HandleInput()
 	{
-		float trackingSpeed = touchInertiaVector.sqrMagnitude;
-		if (trackingSpeed > 0.0001f)
+		if (touchInertiaVector.sqrMagnitude > 0.0001f)
 		{
 			MoveCameraInBounds(-touchInertiaVector * Time.deltaTime);
 			// Inertia decays by 5 * deltaTime per frame, about 8% at 60 fps, and stops below a

@@ -276,10 +276,10 @@ public class LastLevelManager : MonoBehaviour {
 
         // The final breadcrumb is lifted 50 units and delayed 10 seconds so the last segment
         // shoots upward; the struct is copied, edited and written back.
-        var tmp = path[path.Count - 1];
-        tmp.position.y += 50f;
-        tmp.stepTime += 10f;
-        path[path.Count - 1] = tmp;
+        var lastCrumb = path[path.Count - 1];
+        lastCrumb.position.y += 50f;
+        lastCrumb.stepTime += 10f;
+        path[path.Count - 1] = lastCrumb;
 
         for (var i = 0; i < path.Count - 1; ++i) {
             // On the last segment the end effect blends in and the camera rises 50 units over 7

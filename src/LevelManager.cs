@@ -956,9 +956,9 @@ public class LevelManager : MonoBehaviour
         int oldCrownsAmount = GetCrownsForLevel(currentLevelId);
         if (amount > oldCrownsAmount)
         {
-            int newAmount = amount - oldCrownsAmount;
+            int crownsGained = amount - oldCrownsAmount;
 
-            GameManager.CrownsAmount += newAmount;
+            GameManager.CrownsAmount += crownsGained;
             // Crowns are stored as one ASCII digit per level; 48 is '0', so 3 becomes '3'.
             crownsCompleted[currentLevelId] = (char)(amount + 48);
             DataManager.SetString(DataManager.DataKey.CrownsCompleted, crownsCompleted.ToString());
@@ -1356,8 +1356,8 @@ public class LevelManager : MonoBehaviour
                 if (ct >= startTime)
                 {
                     var p = Mathf.Clamp01((ct - startTime) / duration);
-                    var q = dist * p;
-                    pathRenderer.AppendBox(Vector3.Lerp(p0, p1, p), baseScale + scaleMul * q);
+                    var length = dist * p;
+                    pathRenderer.AppendBox(Vector3.Lerp(p0, p1, p), baseScale + scaleMul * length);
                 }
 
                 ct += Time.deltaTime;

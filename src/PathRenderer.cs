@@ -87,10 +87,10 @@ public class PathRenderer : MonoBehaviour {
 		blurMaterial = new Material(Shader.Find("Custom/Postprocessing/Gauss 5x5 Optimized"));
 		addMaterial = new Material(Shader.Find("Custom/Postprocessing/Add"));
 
-		LevelManager.Instance.OnLevelLoadFinished += HandleOnOnLevelLoadFinished;
+		LevelManager.Instance.OnLevelLoadFinished += HandleOnLevelLoadFinished;
 	}
 
-	private void HandleOnOnLevelLoadFinished() {
+	private void HandleOnLevelLoadFinished() {
 		ClearData();
 	}
 

@@ -197,7 +197,7 @@ public class Pathfinder
         return flatGrid[GridOffset + flatPosition.x][GridOffset + flatPosition.y].IsNormalMarked(normal);
     }
 
-    private void MarkFlaGridNormal(IntVec3 flatPosition, IntVec3 normal)
+    private void MarkFlatGridNormal(IntVec3 flatPosition, IntVec3 normal)
     {
         flatGrid[GridOffset + flatPosition.x][GridOffset + flatPosition.y].MarkNormal(normal);
     }
@@ -207,7 +207,7 @@ public class Pathfinder
         return flatGrid[GridOffset + flatPosition.x][GridOffset + flatPosition.y].IsNormalMarkedSecondary(normal);
     }
 
-    private void MarkFlaGridNormalSecondary(IntVec3 flatPosition, IntVec3 normal)
+    private void MarkFlatGridNormalSecondary(IntVec3 flatPosition, IntVec3 normal)
     {
         flatGrid[GridOffset + flatPosition.x][GridOffset + flatPosition.y].MarkNormalSecondary(normal);
     }
@@ -362,7 +362,7 @@ public class Pathfinder
         // The start must sit on the top surface of its column, or the search is skipped. Passing
         // the start cell as both current and previous cell keeps the start out of the checkpoint
         // test and lets TryDoStep detect the zero move.
-        var result = SampleFlatGridDepth(startFlatPos) == Utils.GetFlatDepth(checkpoints[0].position) && TryDoStep(startFlatPos, startFlatPos, startFlatNormal, -0.15f, 0, path) == target;
+        var result = SampleFlatGridDepth(startFlatPos) == Utils.GetFlatDepth(checkpoints[0].position) && TryDoStep(startFlatPos, startFlatPos, startFlatNormal, -StepTime, 0, path) == target;
         if (result) OptimizeControlPoints();
 
         // The flag is flipped even when the path fails, so the buffer just filled becomes the
@@ -442,7 +442,7 @@ public class Pathfinder
 
             temp.Clear();
             temp.Add(points[points.Count - 1]);
-            IntVec3 dirY = IntVec3.zero;
+            IntVec3 dirPrev = IntVec3.zero;
             for (int i = points.Count - 2; i >= 0; --i)
             {
                 Vector3 posDiff = points[i].position - points[i + 1].position;
@@ -466,7 +466,7 @@ public class Pathfinder
                     dirNow = IntVec3.up;
                 }
 
-                if (dirNow == dirY)
+                if (dirNow == dirPrev)
                 {
                     temp[temp.Count - 1] = points[i];
                 }
@@ -475,7 +475,7 @@ public class Pathfinder
                     temp.Add(points[i]);
                 }
 
-                dirY = dirNow;
+                dirPrev = dirNow;
             }
 
             // After this, each path list is in ascending time order.
@@ -518,7 +518,7 @@ public class Pathfinder
 
                     if (!IsFlatGridNormalMarkedSecondary(cPos, cNormal))
                     {
-                        MarkFlaGridNormalSecondary(cPos, cNormal);
+                        MarkFlatGridNormalSecondary(cPos, cNormal);
                         fullPathPoints.Add(Utils.GetWorldCoords(testVec + (Vector3)cNormal * 0.5f));
                         fullPathNormals.Add(Utils.GetWorldCoords(cNormal));
                     }
@@ -541,7 +541,7 @@ public class Pathfinder
         // above.
         if (!IsFlatGridNormalMarked(cPos, cNormal))
         {
-            MarkFlaGridNormal(cPos, cNormal);
+            MarkFlatGridNormal(cPos, cNormal);
 
             Block block = GetFlatGridBlock(cPos);
             // Faces without a block are explored but not recorded, which keeps the four partial
@@ -608,7 +608,7 @@ public class Pathfinder
 
                     if (!IsFlatGridNormalMarkedSecondary(cPos, cNormal))
                     {
-                        MarkFlaGridNormalSecondary(cPos, cNormal);
+                        MarkFlatGridNormalSecondary(cPos, cNormal);
                         fullPathPoints.Add(Utils.GetWorldCoords(testVec + (Vector3)cNormal * 0.5f));
                         fullPathNormals.Add(Utils.GetWorldCoords(cNormal));
                     }
@@ -661,7 +661,7 @@ public class Pathfinder
 
                 if (!IsFlatGridNormalMarkedSecondary(cPos, cNormal))
                 {
-                    MarkFlaGridNormalSecondary(cPos, cNormal);
+                    MarkFlatGridNormalSecondary(cPos, cNormal);
                     fullPathPoints.Add(Utils.GetWorldCoords(testVec + (Vector3)cNormal * 0.5f));
                     fullPathNormals.Add(Utils.GetWorldCoords(cNormal));
                 }
@@ -695,7 +695,7 @@ public class Pathfinder
 
             if (!IsFlatGridNormalMarkedSecondary(cPos, cNormal))
             {
-                MarkFlaGridNormalSecondary(cPos, cNormal);
+                MarkFlatGridNormalSecondary(cPos, cNormal);
                 fullPathPoints.Add(Utils.GetWorldCoords(testVec + (Vector3)cNormal * 0.5f));
                 fullPathNormals.Add(Utils.GetWorldCoords(cNormal));
             }

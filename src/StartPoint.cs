@@ -34,7 +34,7 @@ public class StartPoint : MonoBehaviour {
 	private Action onDelayCompleted;
 	private Action<Color> onColorUpdated;
 
-	private Quaternion bilboardRotation;
+	private Quaternion billboardRotation;
 	private Vector3 basePosition;
 	private Vector3 baseShadowScale;
 
@@ -68,7 +68,7 @@ public class StartPoint : MonoBehaviour {
 		onDelayCompleted += Rotate;
 		LevelManager.Instance.OnLevelLoadFinished += onLevelLoaded;
 
-		bilboardRotation = GameManager.Instance.MainCamera.transform.rotation;
+		billboardRotation = GameManager.Instance.MainCamera.transform.rotation;
 		basePosition = transform.localPosition;
 		// The shadow's resting scale, which it returns to on landing.
 		baseShadowScale = shadow.transform.localScale;
@@ -167,12 +167,11 @@ public class StartPoint : MonoBehaviour {
 	}
 
 	private IntVec3 RollRotation() {
-		IntVec3 rotation;
-		rotation = new IntVec3();
+		IntVec3 rotation = new IntVec3();
 		// Yields 1 or 2: one 90 degree turn on a random axis, or turns on two different axes.
-		int flipFaceStatus = UnityEngine.Random.Range(1, 3);
+		int axisCount = UnityEngine.Random.Range(1, 3);
 
-		if (flipFaceStatus == 1) {
+		if (axisCount == 1) {
 			int degree = UnityEngine.Random.Range(0, 2) == 0 ? 90 : -90;
 			int axis = UnityEngine.Random.Range(0, 3);
 			rotation[axis] = degree;
@@ -200,7 +199,7 @@ public class StartPoint : MonoBehaviour {
 		// The glow follows the marker from a fixed world offset, facing the main camera's rotation
 		// from Start.
 		glowTransform.position = transform.position - new Vector3(100f, 100f, -100f);
-		glowTransform.rotation = bilboardRotation;
+		glowTransform.rotation = billboardRotation;
 	}
 
 	#endregion
